@@ -48,7 +48,7 @@ namespace TeldeRen_Library
 
             try
             {
-                Config(@"server=" + server + @";database=" + database + @";uid=" + user + @";pwd=" + pwd + @";", "", targetdir + @"Data\Config\App.config");
+                Config(@"server=" + server + @";database=" + database + @";uid=" + user + @";pwd=" + pwd + @";", "", targetdir + @"Data\Config\App.Config");
             }
             catch (Exception e)
             {

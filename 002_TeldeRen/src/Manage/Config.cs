@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using Chukeh;
 using Chukeh.Data;
 using Chukeh.IO;
-using Chukeh.Hook;
 using Chukeh.Plus;
 using Chukeh.Security;
 
@@ -161,7 +160,7 @@ namespace TeldeRen.Manage
             Forms.Add("OwnerIP", Ticket.GetString("IP"));
             Forms.Add("ObjectId", 0);
             Forms.Add("ObjectName", "系统配置");
-            Forms.Add("ObjectType", (int)Common.ObjectType.Config);
+            Forms.Add("ObjectType", (int)Log.ObjectType.Config);
             Forms.Add("Text", Text);
             if (ShortSql.Insert("DS_LOG", Forms) > 0)
 

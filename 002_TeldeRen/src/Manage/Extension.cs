@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using Chukeh;
 using Chukeh.Data;
 using Chukeh.IO;
-using Chukeh.Hook;
 using Chukeh.Plus;
 using Chukeh.Security;
 
@@ -232,7 +231,7 @@ namespace TeldeRen.Manage
             Forms.Add("OwnerIP", Ticket.GetString("IP"));
             Forms.Add("ObjectId", Id);
             Forms.Add("ObjectName", Name);
-            Forms.Add("ObjectType", (int)Common.ObjectType.Extension);
+            Forms.Add("ObjectType", (int)Log.ObjectType.Extension);
             Forms.Add("Text", Text);
             if (ShortSql.Insert("DS_LOG", Forms) > 0)
             {

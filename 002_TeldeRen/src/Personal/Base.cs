@@ -9,7 +9,6 @@ using Chukeh;
 using Chukeh.Data;
 using Chukeh.IO;
 using Chukeh.Plus;
-using Chukeh.Hook;
 using Chukeh.Security;
 
 namespace TeldeRen.Personal
@@ -268,7 +267,7 @@ namespace TeldeRen.Personal
             Forms.Add("OwnerIP", Ticket.GetString("IP"));
             Forms.Add("ObjectId", Id);
             Forms.Add("ObjectName", Username);
-            Forms.Add("ObjectType", (int)Common.ObjectType.Self);
+            Forms.Add("ObjectType", (int)TeldeRen.Manage.Log.ObjectType.User);
             Forms.Add("Text", Text);
             if (ShortSql.Insert("DS_LOG", Forms) > 0)
             {

@@ -5,7 +5,6 @@ using Chukeh;
 using Chukeh.Data;
 using Chukeh.Net;
 using Chukeh.Security;
-using Chukeh.Plus.Log;
 using TeldeRen.Manage;
 
 namespace TeldeRen.Personal
@@ -18,7 +17,7 @@ namespace TeldeRen.Personal
 		/// </summary>
 		public static string ObjectTypeName(object Type)
 		{
-			switch(Base.ToInt(Type))
+			switch(Chukeh.Base.ToInt(Type))
 			{
 				case 1:return "文件类型";
 				case 2:return "资源扩展属性";
@@ -94,18 +93,18 @@ namespace TeldeRen.Personal
 			ArrayList ArrayList=new ArrayList();
 			ArrayList.Add("((ObjectId="+OwnerId+" And ObjectType=9) Or (ObjectType in (11,12) And (OwnerId="+OwnerId+")) Or Exists(Select * From VR_RESOURCE Where OwnerId="+OwnerId+" And ResourceId=DS_LOG.ObjectId And ResourceType=DS_LOG.ObjectType-9))");
 			
-			if(Base.IsNull(Start)==false)
+			if(Chukeh.Base.IsNull(Start)==false)
 			{
-				ArrayList.Add("[Time]>='"+Base.ToDateTime(Start)+"'");
-				Querys+="从[<b>"+Base.ToDateTime(Start).ToString("yyyy-MM-dd")+"</b>]";
+				ArrayList.Add("[Time]>='"+Chukeh.Base.ToDateTime(Start)+"'");
+				Querys+="从[<b>"+Chukeh.Base.ToDateTime(Start).ToString("yyyy-MM-dd")+"</b>]";
 			}
 			else
 				Querys+="从[<b>三个月前</b>]";
 
-			if(Base.IsNull(End)==false)
+			if(Chukeh.Base.IsNull(End)==false)
 			{
-				ArrayList.Add("[Time]<='"+Base.ToDateTime(End).AddDays(1)+"'");
-				Querys+="到[<b>"+Base.ToDateTime(End).ToString("yyyy-MM-dd")+"</b>]";
+				ArrayList.Add("[Time]<='"+Chukeh.Base.ToDateTime(End).AddDays(1)+"'");
+				Querys+="到[<b>"+Chukeh.Base.ToDateTime(End).ToString("yyyy-MM-dd")+"</b>]";
 			}
 			else
 				Querys+="到[<b>今天</b>]";

@@ -40,11 +40,11 @@ namespace TeldeRen.Personal
 			{
 				string[] RecvString=Recvs[i].Split(Convert.ToChar("|"));//0为接受者ID，1为会员类型0或者会员组1
 				
-				if(Base.IsNull(Recvs[i]) == false && RecvString.Length == 2)
+				if(Chukeh.Base.IsNull(Recvs[i]) == false && RecvString.Length == 2)
 				{
-					if(Base.ToInt(RecvString[1])==1)//接收对象为会员组,将为会员组所有会员添加一条新的消息记录.
+					if(Chukeh.Base.ToInt(RecvString[1])==1)//接收对象为会员组,将为会员组所有会员添加一条新的消息记录.
 					{
-						CTable Users=User.Users("",1,Base.ToInt(RecvString[0]),0,0,"Username Asc",1,10000000,out string Querys);
+						CTable Users=User.Users("",1,Chukeh.Base.ToInt(RecvString[0]),0,0,"Username Asc",1,10000000,out string Querys);
 						for(int j=0;j<Users.Count;j++)
 						{
 							CHash Form=new CHash();
@@ -61,7 +61,7 @@ namespace TeldeRen.Personal
 					}
 					else//个人
 					{
-						CHash AUser=User.Detail(Base.ToInt(RecvString[0]));
+						CHash AUser=User.Detail(Chukeh.Base.ToInt(RecvString[0]));
 						if(AUser.GetInt("UserId") > 0)
 						{
 							CHash Form=new CHash();

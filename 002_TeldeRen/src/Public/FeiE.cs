@@ -8,7 +8,6 @@ using Chukeh;
 using Chukeh.IO;
 using Chukeh.Data;
 using TeldeRen.Manage;
-using TeldeRen.Data;
 
 namespace TeldeRen.Public
 {
@@ -170,7 +169,7 @@ namespace TeldeRen.Public
                         Record.Add("OwnerIP", User.GetString("IP"));
                         if (folderid > 0)
                         {
-                            CHash Folder = TeldeRen.Manage.Folder.Detail(folderid);
+                            CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
                             Record.Add("Path", Folder["Path"] + "" + Folder["Name"] + "/");
                         }
                         else
@@ -319,7 +318,7 @@ namespace TeldeRen.Public
                                         Record.Add("OwnerIP", User.GetString("IP"));
                                         if (folderid > 0)
                                         {
-                                            CHash Folder = TeldeRen.Manage.Folder.Detail(folderid);
+                                            CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
                                             Record.Add("Path", Folder["Path"] + "" + Folder["Name"] + "/");
                                         }
                                         else
@@ -399,7 +398,7 @@ namespace TeldeRen.Public
 			if (storageid > 0)
 			{
                 CHash Storage = TeldeRen.Manage.Storage.Detail(storageid);
-                CHash Folder = TeldeRen.Manage.Folder.Detail(folderid);
+                CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
                 CTable Items = Resource.GetTreeItems(storageid, folderid, userid, 0, (isFolder ? 1 : 0));
 				for (int i = 0; i < Items.Count; i++)
 				{
@@ -454,7 +453,7 @@ namespace TeldeRen.Public
                 Record.Add("OwnerIP", Current.UserAddress);
 				if (folderid > 0)
 				{
-                    CHash Folder = TeldeRen.Manage.Folder.Detail(folderid);
+                    CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
 					Record.Add("Path", Folder["Path"] + "" + Folder["Name"] + "/");
 				}
 				else
@@ -560,7 +559,7 @@ namespace TeldeRen.Public
 		{
             int folderid = Current.Querys.GetInt("ResourceId");
             int userid = Current.Querys.GetInt("UserId");
-			CHash Folder = TeldeRen.Manage.Folder.Detail(folderid);
+			CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
 			if (Folder.GetInt("FolderId") > 0)
 			{
 				CTable Items = Resource.GetListItems(Folder.GetInt("StorageId"), Folder.GetInt("FolderId"), userid, "Name Asc", 1, 10000000);
@@ -586,7 +585,7 @@ namespace TeldeRen.Public
             int userid = Current.Querys.GetInt("UserId");
             if (type == 2)
 			{
-				CHash Folder = TeldeRen.Manage.Folder.Detail(fileid);
+				CHash Folder = TeldeRen.Public.Folder.Detail(fileid);
 				if (Folder.GetInt("FolderId") > 0)
 				{
                     HttpContext.Current.Response.Write("N=" + Folder.GetString("Name") + ",S=,P=" +

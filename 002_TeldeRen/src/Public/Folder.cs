@@ -7,7 +7,6 @@ using Chukeh;
 using Chukeh.Data;
 using Chukeh.IO;
 using Chukeh.Security;
-using Chukeh.Plus.Log;
 using TeldeRen.Manage;
 
 namespace TeldeRen.Public
