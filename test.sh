@@ -6,6 +6,10 @@ cd "$ROOT"
 su postgres -c "psql -qc 'DROP DATABASE IF EXISTS \"TeldeRen_Test\"'" >/dev/null
 create_database TeldeRen_Test
 dotnet build tests/TeldeRen.Tests.csproj -nologo -v q >/dev/null
+# The HTTP tests visit the site as start.sh starts it, on its own port.
+export TELDEREN_PORT=8091
+trap 'bash "$ROOT/start.sh" stop' EXIT
+bash start.sh "$TELDEREN_PORT" >/dev/null
 set +e
 mono "$(dotnet nuget locals global-packages -l | sed "s/^global-packages: //")xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/TeldeRen.Tests.dll -parallel none | tee /tmp/telderen-tests.log
 status=${PIPESTATUS[0]}

@@ -16,6 +16,7 @@ namespace Chukeh.Data
 
         static readonly Dictionary<string, Dictionary<string, string>> ColumnCache = new Dictionary<string, Dictionary<string, string>>();
         static readonly Dictionary<string, string> KeyCache = new Dictionary<string, string>();
+        static readonly Dictionary<string, List<string>> IdentityCache = new Dictionary<string, List<string>>();
 
         /// <summary>The table's columns (lower case) and their types.</summary>
         internal static Dictionary<string, string> Columns(SqlProvider Provider, string Connection, string Table)
@@ -26,10 +27,15 @@ namespace Chukeh.Data
                 if (!ColumnCache.ContainsKey(Key))
                 {
                     Dictionary<string, string> Columns = new Dictionary<string, string>();
-                    foreach (CHash Row in Provider.List("Select column_name, data_type From information_schema.columns Where table_schema = current_schema() And table_name = @t",
+                    List<string> Identities = new List<string>();
+                    foreach (CHash Row in Provider.List("Select column_name, data_type, is_identity From information_schema.columns Where table_schema = current_schema() And table_name = @t",
                         new[] { new NpgsqlParameter("t", Table.ToLower()) }))
+                    {
                         Columns[Row.GetString("column_name")] = Row.GetString("data_type");
+                        if (Row.GetString("is_identity") == "YES") Identities.Add(Row.GetString("column_name"));
+                    }
                     ColumnCache[Key] = Columns;
+                    IdentityCache[Key] = Identities;
                     KeyCache[Key] = Base.ToString(Provider.Scalar("Select a.attname From pg_index i Join pg_attribute a On a.attrelid = i.indrelid And a.attnum = Any(i.indkey) " +
                         "Where i.indisprimary And i.indrelid = @t::regclass", new[] { new NpgsqlParameter("t", Table.ToLower()) }));
                 }
@@ -142,15 +148,16 @@ namespace Chukeh.Data
         }
 
         /// <summary>The record's values that fit the table's columns, as parameters: '' is left out for a column that is not text.</summary>
-        static List<KeyValuePair<string, NpgsqlParameter>> Values(SqlProvider Provider, string Connection, string TableName, CHash RecordHash, bool WithKey)
+        static List<KeyValuePair<string, NpgsqlParameter>> Values(SqlProvider Provider, string Connection, string TableName, CHash RecordHash, bool IsInsert)
         {
             Dictionary<string, string> Columns = CShortcut.Columns(Provider, Connection, TableName);
-            string Key = PrimaryKey(Provider, Connection, TableName);
+            List<string> Skipped;
+            lock (ColumnCache) Skipped = IsInsert ? IdentityCache[Connection + "|" + TableName.ToLower()] : new List<string> { KeyCache[Connection + "|" + TableName.ToLower()] };
             List<KeyValuePair<string, NpgsqlParameter>> Values = new List<KeyValuePair<string, NpgsqlParameter>>();
             foreach (DictionaryEntry Entry in RecordHash)
             {
                 string Column = Entry.Key.ToString().ToLower();
-                if (!Columns.ContainsKey(Column) || (!WithKey && Column == Key)) continue;
+                if (!Columns.ContainsKey(Column) || Skipped.Contains(Column)) continue;
                 string DataType = Columns[Column];
                 bool IsText = DataType.Contains("char") || DataType == "text";
                 object Value = Entry.Value;
@@ -177,7 +184,7 @@ namespace Chukeh.Data
         {
             using (SqlProvider Provider = new SqlProvider(Connection))
             {
-                List<KeyValuePair<string, NpgsqlParameter>> Values = CShortcut.Values(Provider, Connection, TableName, RecordHash, false);
+                List<KeyValuePair<string, NpgsqlParameter>> Values = CShortcut.Values(Provider, Connection, TableName, RecordHash, true);
                 List<string> Names = new List<string>();
                 List<string> Casts = new List<string>();
                 List<NpgsqlParameter> Parameters = new List<NpgsqlParameter>();

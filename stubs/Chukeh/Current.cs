@@ -182,7 +182,7 @@ namespace Chukeh
                 Graphics.Clear(Color.White);
                 Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 Graphics.DrawImage(Source, new Rectangle(0, 0, Size, Size), new Rectangle(Math.Max(0, Left), Math.Max(0, Top), Side, Side), GraphicsUnit.Pixel);
-                Header.Save(FileName, ImageFormat.Jpeg);
+                Header.Save(CFile.Local(FileName), ImageFormat.Jpeg);
             }
             return new CResult(0, "保存头像成功");
         }

@@ -60,7 +60,7 @@ namespace Chukeh.IO
             if (!string.IsNullOrEmpty(Folder)) Directory.CreateDirectory(Folder);
         }
 
-        static string Local(string FileName)
+        internal static string Local(string FileName)
         {
             return Path.DirectorySeparatorChar == '/' ? FileName.Replace('\\', '/') : FileName;
         }
