@@ -99,6 +99,7 @@ namespace TeldeRen.Tests
             Ann.Post("/Main/Personal/Info.aspx", "Action", "SetSafe", "OldPassword", "pw-ann", "Password", "new", "Email", "ann@example.org");
             Assert.Equal("密码安全设置成功", Browser.Result(Ann.Get("/Main/Personal/Info.aspx")));
             Assert.Equal("new", Chukeh.Security.DES.Decrypt(TeldeRen.Manage.User.Detail("ann").GetString("Password")));
+            Assert.Contains("用户[ann]密码安全设置", Ann.Get("/Main/Personal/Log.aspx"));
         }
 
         [Fact]

@@ -126,7 +126,7 @@ namespace TeldeRen.Personal
                         if (ShortSql.Update("DU_USER", PasswordRow, true, "UserId=" + UserRow.GetInt("UserId")) > 0)
                         {
                             //插入管理日志
-                            AppendLog(Forms.GetInt("UserId"), UserRow.GetString("Username"), "用户[{0}]密码安全设置");
+                            AppendLog(UserRow.GetInt("UserId"), UserRow.GetString("Username"), "用户[{0}]密码安全设置");
 
                             return new CResult(0, "密码安全设置成功");
                         }
@@ -177,7 +177,7 @@ namespace TeldeRen.Personal
                         if (ShortSql.Update("DU_USER", "Header=Data/Header/Header_" + HeaderFileName, true, "UserId=" + UserRow.GetInt("UserId")) > 0)
                         {
                             //插入管理日志
-                            AppendLog(Forms.GetInt("UserId"), UserRow.GetString("Username"), "用户[{0}]修改头像图片");
+                            AppendLog(UserRow.GetInt("UserId"), UserRow.GetString("Username"), "用户[{0}]修改头像图片");
 
                             return new CResult(0, "修改用户头像成功");
                         }
@@ -225,7 +225,7 @@ namespace TeldeRen.Personal
                     if (ShortSql.Update("DU_USER", "Header=", true, "UserId=" + UserRow.GetInt("UserId")) > 0)
                     {
                         //插入管理日志
-                        AppendLog(Forms.GetInt("UserId"), UserRow.GetString("Username"), "用户[{0}]清除头像图片");
+                        AppendLog(UserRow.GetInt("UserId"), UserRow.GetString("Username"), "用户[{0}]清除头像图片");
 
                         return new CResult(0, "清除用户头像成功");
                     }
