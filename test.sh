@@ -3,7 +3,7 @@
 set -euo pipefail
 source "$(cd "$(dirname "$0")" && pwd)/prepare.sh"
 cd "$ROOT"
-su postgres -c "psql -qc 'DROP DATABASE IF EXISTS \"TeldeRen_Test\"'" >/dev/null
+su postgres -c "psql -qc 'DROP DATABASE IF EXISTS \"TeldeRen_Test\" WITH (FORCE)'" >/dev/null
 create_database TeldeRen_Test
 dotnet build tests/TeldeRen.Tests.csproj -nologo -v q >/dev/null
 # The HTTP tests visit the site as start.sh starts it, on its own port.
