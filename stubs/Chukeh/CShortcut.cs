@@ -152,7 +152,8 @@ namespace Chukeh.Data
         {
             Dictionary<string, string> Columns = CShortcut.Columns(Provider, Connection, TableName);
             List<string> Skipped;
-            lock (ColumnCache) Skipped = IsInsert ? IdentityCache[Connection + "|" + TableName.ToLower()] : new List<string> { KeyCache[Connection + "|" + TableName.ToLower()] };
+            if (IsInsert) lock (ColumnCache) Skipped = IdentityCache[Connection + "|" + TableName.ToLower()];
+            else Skipped = new List<string> { PrimaryKey(Provider, Connection, TableName) };
             List<KeyValuePair<string, NpgsqlParameter>> Values = new List<KeyValuePair<string, NpgsqlParameter>>();
             foreach (DictionaryEntry Entry in RecordHash)
             {
