@@ -4,7 +4,7 @@
 set -euo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 export MONO_IOMAP=all
-PACKAGES="mono-complete mono-fastcgi-server4 nginx-light postgresql libgdiplus ffmpeg"
+PACKAGES="mono-complete mono-fastcgi-server4 nginx-light postgresql libgdiplus ffmpeg catdoc"
 missing=""
 for p in $PACKAGES; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
 if [ -n "$missing" ]; then

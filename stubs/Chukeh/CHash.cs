@@ -10,13 +10,16 @@ namespace Chukeh.Data
         {
         }
 
-        /// <summary>Parses "A=1,B=x" pairs.</summary>
+        /// <summary>Parses "A=1,B=x" pairs; a value in single quotes (B='x''s', as SQL writes it) is taken without them.</summary>
         public CHash(string Pairs) : this()
         {
             foreach (string Pair in Base.ToString(Pairs).Split(','))
             {
                 int Index = Pair.IndexOf('=');
-                if (Index > 0) this[Pair.Substring(0, Index).Trim()] = Pair.Substring(Index + 1);
+                if (Index <= 0) continue;
+                string Value = Pair.Substring(Index + 1);
+                if (Value.Length > 1 && Value.StartsWith("'") && Value.EndsWith("'")) Value = Value.Substring(1, Value.Length - 2).Replace("''", "'");
+                this[Pair.Substring(0, Index).Trim()] = Value;
             }
         }
 

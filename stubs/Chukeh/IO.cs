@@ -110,24 +110,24 @@ namespace Chukeh.IO
         public static CResult PathState(string Folder)
         {
             string Local = CFile.Local(Folder);
-            try
-            {
-                Directory.CreateDirectory(Local);
-            }
-            catch (Exception)
-            {
-                return Directory.Exists(Local) ? new CResult(2, "无创建文件夹权限") : new CResult(3, "无访问权限");
-            }
+            if (!Directory.Exists(Local)) return new CResult(3, "无访问权限");
             try
             {
                 string Test = Path.Combine(Local, GetGuidFileName(".tmp"));
                 File.WriteAllText(Test, string.Empty);
                 File.Delete(Test);
-                Directory.Delete(Directory.CreateDirectory(Path.Combine(Local, GetGuidFileName(""))).FullName);
             }
             catch (Exception)
             {
                 return new CResult(1, "无文件写入权限");
+            }
+            try
+            {
+                Directory.Delete(Directory.CreateDirectory(Path.Combine(Local, GetGuidFileName(""))).FullName);
+            }
+            catch (Exception)
+            {
+                return new CResult(2, "无创建文件夹权限");
             }
             return new CResult(0, "拥有完全控制权限");
         }

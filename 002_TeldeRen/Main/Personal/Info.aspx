@@ -4,7 +4,6 @@
 <%@ Import Namespace="TeldeRen" %>
 <script runat="server">
     protected CHash UserRow;
-    protected CHash Values = new CHash();
 
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -21,26 +20,10 @@
             Response.Redirect(Request.RawUrl);
         }
         UserRow = TeldeRen.Personal.Base.Ticket;
-        CTable Extands = TeldeRen.Manage.User.GetExtand(UserRow.GetInt("UserId"));
-        for (int i = 0; i < Extands.Count; i++) Values[Extands[i].GetString("ExtandId")] = Extands[i].GetString("ExtandValue");
-        Common.BindRepeater(TeldeRen.Manage.Extand.Extands(), ExtandItems);
-    }
-
-    /// <summary>The field's Html for its ExtandId, holding the member's value where there is one.</summary>
-    protected string ExtandHtml(object Id, object Type, object Html)
-    {
-        string Text = Base.ToString(Html).Replace("{0}", Base.ToString(Id));
-        if (!Values.ContainsKey(Base.ToString(Id))) return Text;
-        string Value = HttpUtility.HtmlEncode(Values.GetString(Base.ToString(Id)));
-        switch (Base.ToInt(Type))
-        {
-            case 5: return Text.Replace(" selected>", ">").Replace("value=\"" + Value + "\">", "value=\"" + Value + "\" selected>");
-            case 6: case 7: return Text.Replace(" checked />", " />").Replace("value=\"" + Value + "\" />", "value=\"" + Value + "\" checked />");
-            case 8: return System.Text.RegularExpressions.Regex.Replace(Text, ">[^<]*</textarea>", ">" + Value + "</textarea>");
-            default: return System.Text.RegularExpressions.Regex.Replace(Text, "value=\"[^\"]*\"", "value=\"" + Value + "\"");
-        }
+        BindExtands(UserRow.GetInt("UserId"));
     }
 </script>
+<!-- #include file="../Template/Extand.inc" -->
 <% Global.Meta("Main/Template/Meta.html", "个人资料"); Global.Head("Main/Template/Head.html", "Personal"); Guide.Personal("Main/Template/Personal.html", "Info"); Global.Result("<p class=\"ok\">{0}</p>", "<p class=\"error\">{0}</p>"); %>
 <h2>基本资料</h2>
 <form method="post" action="Info.aspx">

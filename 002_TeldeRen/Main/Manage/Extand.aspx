@@ -1,0 +1,57 @@
+<%@ Page Language="C#" %>
+<%@ Import Namespace="Chukeh" %>
+<%@ Import Namespace="Chukeh.Data" %>
+<%@ Import Namespace="TeldeRen" %>
+<script runat="server">
+    protected CHash Editing;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        Common.NedTicket(false, "SetUsers");
+        if (Request.HttpMethod == "POST")
+        {
+            switch (Current.Querys.GetString("Action"))
+            {
+                case "Add": CResult.CurrentResult(TeldeRen.Manage.Extand.Add(Current.Querys)); break;
+                case "Edit": CResult.CurrentResult(TeldeRen.Manage.Extand.Edit(Current.Querys)); break;
+                case "Delete": CResult.CurrentResult(TeldeRen.Manage.Extand.Delete(Current.Querys)); break;
+            }
+            Response.Redirect(Current.Virtual + "Main/Manage/Extand.aspx");
+        }
+        Editing = TeldeRen.Manage.Extand.Detail(Current.Querys.GetInt("ExtandId"));
+        Common.BindRepeater(TeldeRen.Manage.Extand.Extands(), Items);
+    }
+
+    /// <summary>The field types 1 to 8 as options, Selected chosen.</summary>
+    protected string TypeOptions(int Selected)
+    {
+        string Html = string.Empty;
+        for (int i = 1; i <= 8; i++) Html += "<option value=\"" + i + "\"" + (i == Selected ? " selected" : "") + ">" + TeldeRen.Manage.Extand.TypeName(i) + "</option>";
+        return Html;
+    }
+</script>
+<% Global.Meta("Main/Template/Meta.html", "用户扩展属性"); Global.Head("Main/Template/Head.html", "System"); Guide.Manage("Main/Template/Manage.html", "User"); Global.Result("<p class=\"ok\">{0}</p>", "<p class=\"error\">{0}</p>"); %>
+<table>
+<tr><th>名称</th><th>类型</th><th>必填</th><th>默认值</th><th>可选值</th><th></th></tr>
+<asp:Repeater ID="Items" runat="server"><ItemTemplate>
+<tr><td><%# HttpUtility.HtmlEncode(Eval("Name")) %></td><td><%# TeldeRen.Manage.Extand.TypeName(Eval("Type")) %></td><td><%# Base.ToInt(Eval("Required")) == 1 ? "是" : "否" %></td>
+<td><%# HttpUtility.HtmlEncode(Eval("Default")) %></td><td><%# HttpUtility.HtmlEncode(Eval("Values")) %></td>
+<td><a href="Extand.aspx?ExtandId=<%# Eval("ExtandId") %>">编辑</a>
+<form method="post" action="Extand.aspx" style="display:inline"><input type="hidden" name="Action" value="Delete" /><input type="hidden" name="VerityId" value="<%= Current.VerityId() %>" />
+<input type="hidden" name="ExtandId" value="<%# Eval("ExtandId") %>" /><input type="submit" value="删除" /></form></td></tr>
+</ItemTemplate></asp:Repeater>
+</table>
+<h2><%= Editing.GetInt("ExtandId") > 0 ? "编辑" : "添加" %>用户扩展属性</h2>
+<form method="post" action="Extand.aspx">
+    <input type="hidden" name="Action" value="<%= Editing.GetInt("ExtandId") > 0 ? "Edit" : "Add" %>" />
+    <input type="hidden" name="VerityId" value="<%= Current.VerityId() %>" />
+    <input type="hidden" name="ExtandId" value="<%= Editing.GetInt("ExtandId") %>" />
+    <p><label>名称 <input type="text" name="Name" value="<%= HttpUtility.HtmlAttributeEncode(Editing.GetString("Name")) %>" /></label></p>
+    <p><label>类型 <select name="Type"><%= TypeOptions(Editing.GetInt("Type")) %></select></label></p>
+    <p><label>必填 <select name="Required"><option value="0">否</option><option value="1"<%= Editing.GetInt("Required") == 1 ? " selected" : "" %>>是</option></select></label></p>
+    <p><label>默认值 <input type="text" name="Default" value="<%= HttpUtility.HtmlAttributeEncode(Editing.GetString("Default")) %>" /></label></p>
+    <p><label>可选值（逗号分隔） <input type="text" name="Values" size="48" value="<%= HttpUtility.HtmlAttributeEncode(Editing.GetString("Values")) %>" /></label></p>
+    <p><label>备注 <textarea name="Remark" rows="3" cols="48"><%= HttpUtility.HtmlEncode(Editing.GetString("Remark")) %></textarea></label></p>
+    <p><input type="submit" value="保存" /></p>
+</form>
+<% Global.Foot("Main/Template/Foot.html"); %>
