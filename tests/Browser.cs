@@ -20,6 +20,12 @@ namespace TeldeRen.Tests
             return Response.StatusCode == HttpStatusCode.Redirect ? Get(Location(Response)) : Response.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>The bytes the address answers with.</summary>
+        public byte[] GetBytes(string Url)
+        {
+            return Client.GetByteArrayAsync(Address + Url).Result;
+        }
+
         /// <summary>Posts the fields, with a VerityId taken from the page, and gives where the page redirects to.</summary>
         public string Post(string Url, params string[] NameValues)
         {

@@ -111,8 +111,8 @@ namespace TeldeRen.Tests
             Assert.Equal("删除文件类型成功", Do("/Main/Manage/Extension.aspx", "Action", "Delete", "ExtensionId", Extension.Detail("7Z").GetString("ExtensionId")));
             Assert.False(File.Exists(Thumb));
 
-            Assert.Equal("添加新资源扩展属性成功", Do("/Main/Manage/Attribute.aspx", "Action", "Add", "Name", "作者", "Type", "1"));
-            Assert.Contains("<td>作者</td>", Admin.Get("/Main/Manage/Attribute.aspx"));
+            Assert.Equal("添加新资源扩展属性成功", Do("/Main/Manage/Attribute.aspx", "Action", "Add", "Name", "拍摄地点", "Type", "1"));
+            Assert.Contains("<td>拍摄地点</td>", Admin.Get("/Main/Manage/Attribute.aspx"));
         }
 
         [Fact]

@@ -33,7 +33,7 @@
         if (Forms.GetInt("UserId") > 0)
         {
             Editing = TeldeRen.Manage.User.Detail(Forms.GetInt("UserId"));
-            BindExtands(Editing.GetInt("UserId"));
+            BindExtands(Editing.GetInt("UserId"), ExtandItems);
         }
     }
 

@@ -20,7 +20,7 @@
             Response.Redirect(Request.RawUrl);
         }
         UserRow = TeldeRen.Personal.Base.Ticket;
-        BindExtands(UserRow.GetInt("UserId"));
+        BindExtands(UserRow.GetInt("UserId"), ExtandItems);
     }
 </script>
 <!-- #include file="../Template/Extand.inc" -->

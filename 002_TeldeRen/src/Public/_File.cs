@@ -22,7 +22,7 @@ namespace TeldeRen.Public
             if (Base.ToInt(ResourceType) == 3)
             {
                 if (Thumb == null || Thumb.ToString().Trim() == "")
-                    return "Data/Extension/thumb_" + Extension + ".jpg";
+                    return "Data/Extension/Thumb_" + Extension + ".jpg";
                 else
                     return Thumb.ToString();
             }
@@ -54,12 +54,12 @@ namespace TeldeRen.Public
                     }
                     else
                     {   //无文档预览权限
-                        return "<img src=\"" + Current.Virtual + "main/images/preview_unabled.jpg\">";
+                        return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                     }
                 }
                 else
                 {
-                    return "<img src=\"" + Current.Virtual + "main/images/preview_null.jpg\">";
+                    return "<img src=\"" + Current.Virtual + "Main/Images/preview_null.jpg\">";
                 }
             }
             else
@@ -69,24 +69,24 @@ namespace TeldeRen.Public
                     case 1: //图像
                         if (Common.APP_ACCREDIT.Image)
                             return "<img src=\"" + Current.Virtual + "Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + "\">";
-                        return "<img src=\"" + Current.Virtual + "main/images/preview_unabled.jpg\">";
+                        return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                     case 2: //声音
                         if (Common.APP_ACCREDIT.Sound)
                             return @"<embed width=""480"" height=""120"" src=""" + Current.Virtual + @"Attach/SWFPlayer/SWFPlayer.swf"" wmode=""opaque"" FlashVars=""vcastr_file=" + Current.Virtual + @"Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + @"&vcastr_title=" + FileInfo.GetString("Name") + @""" menu=""false"" quality=""high"" type=""application/x-shockwave-flash"" pluginspage=""http://www.macromedia.com/go/getflashplayer""></embed>";
-                        return "<img src=\"" + Current.Virtual + "main/images/preview_unabled.jpg\">";
+                        return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                     case 3: //视频
                         if (Common.APP_ACCREDIT.Video)
                             if (FileInfo.GetString("Preview").EndsWith(".flv"))
                                 return @"<embed width=""480"" height=""360"" src=""" + Current.Virtual + @"Attach/SWFPlayer/SWFPlayer.swf"" wmode=""opaque"" FlashVars=""vcastr_file=" + Current.Virtual + @"Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + @"&vcastr_title=" + FileInfo.GetString("Name") + @""" menu=""false"" quality=""high"" type=""application/x-shockwave-flash"" pluginspage=""http://www.macromedia.com/go/getflashplayer""></embed>";
                             else
                                 return "<img src=\"" + Current.Virtual + "Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + "\">";
-                        return "<img src=\"" + Current.Virtual + "main/images/preview_unabled.jpg\">";
+                        return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                     case 5: //程序
                         if (Common.APP_ACCREDIT.Soft)
-                            return "<img src=\"" + Current.Virtual + "main/images/preview_null.jpg\">";
-                        return "<img src=\"" + Current.Virtual + "main/images/preview_unabled.jpg\">";
+                            return "<img src=\"" + Current.Virtual + "Main/Images/preview_null.jpg\">";
+                        return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                     default:
-                        return "<img src=\"" + Current.Virtual + "main/images/preview_unabled.jpg\">";
+                        return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                 }
             }
         }
