@@ -8,14 +8,16 @@
     protected int FolderId;
     protected string Self;
     protected CHash Folder;
+    protected string Back;
 
     protected void Page_Load(object sender, EventArgs e)
     {
         if (!Common.APP_CANBROSWER) Common.NedTicket(true, "");
         UserId = Common.GetTicket(true).GetInt("UserId");
-        StorageId = Current.Querys.GetInt("StorageId");
-        FolderId = Current.Querys.GetInt("FolderId");
+        StorageId = Base.ToInt(Request.QueryString["StorageId"]);
+        FolderId = Base.ToInt(Request.QueryString["FolderId"]);
         Self = "Default.aspx?StorageId=" + StorageId + "&FolderId=" + FolderId;
+        Back = "FromStorageId=" + StorageId + "&amp;FromFolderId=" + FolderId;
         if (Request.HttpMethod == "POST")
         {
             switch (Current.Querys.GetString("Action"))
@@ -36,6 +38,18 @@
         Common.BindRepeater(TeldeRen.Manage.Attribute.Attributes(false), Attributes);
     }
 
+    /// <summary>The folders below Parent of the open storage that the member may write to, as options at every depth.</summary>
+    protected string Targets(int Parent, string Indent)
+    {
+        CTable Items = TeldeRen.Public.Resource.GetTreeItems(StorageId, Parent, UserId, 1, 0);
+        string Html = string.Empty;
+        for (int i = 0; i < Items.Count; i++)
+        {
+            Html += "<option value=\"" + Items[i].GetInt("FolderId") + "\">" + Indent + HttpUtility.HtmlEncode(Items[i].GetString("Name")) + "</option>" + Targets(Items[i].GetInt("FolderId"), Indent + "　");
+        }
+        return Html;
+    }
+
     /// <summary>The storages, and below the open one its folders, each open folder on the way (Resource.GetTreePath) unfolded.</summary>
     protected string Tree(int Storage, int Parent)
     {
@@ -54,6 +68,7 @@
         return Html == string.Empty ? string.Empty : "<ul>" + Html + "</ul>";
     }
 </script>
+<!-- #include file="../Template/Options.inc" -->
 <% Global.Meta("Main/Template/Meta.html", "资源"); Global.Head("Main/Template/Head.html", "Broswer"); Global.Result("<p class=\"ok\">{0}</p>", "<p class=\"error\">{0}</p>"); %>
 <div id="tree"><%= Tree(0, 0) %></div>
 <% if (StorageId > 0) { %>
@@ -81,9 +96,13 @@
 <p><label for="Attribute_Item_<%# Eval("AttributeId") %>"><%# HttpUtility.HtmlEncode(Eval("Name")) %></label> <%# Base.ToString(Eval("Html")).Replace("{0}", Base.ToString(Eval("AttributeId"))) %></p>
 </ItemTemplate></asp:Repeater>
 <p><button type="submit" name="Action" value="SetAttribute">设置扩展属性</button></p>
-<p><button type="submit" name="Action" value="Delete" formaction="Thread.aspx">删除</button>
-<button type="submit" name="Action" value="Rotate" formaction="Thread.aspx?RotateMode=Left">向左旋转</button>
-<button type="submit" name="Action" value="Rotate" formaction="Thread.aspx?RotateMode=Right">向右旋转</button></p>
+<p><button type="submit" name="Action" value="Delete" formaction="Thread.aspx?<%= Back %>">删除</button>
+<button type="submit" name="Action" value="Rotate" formaction="Thread.aspx?RotateMode=0&amp;<%= Back %>">向左旋转</button>
+<button type="submit" name="Action" value="Rotate" formaction="Thread.aspx?RotateMode=1&amp;<%= Back %>">向右旋转</button></p>
+<p>目标：存储设备 <select name="StorageId"><%= Options(TeldeRen.Public.Resource.GetTreeItems(0, 0, UserId, 1, 0), "StorageId", "Name", StorageId) %></select>
+文件夹 <select name="ParentId"><option value="0">根目录</option><%= Targets(0, "") %></select>
+<button type="submit" name="Action" value="MoveTo" formaction="Thread.aspx?<%= Back %>">移动</button>
+<button type="submit" name="Action" value="CopyTo" formaction="Thread.aspx?<%= Back %>">复制</button></p>
 </form>
 <h3>新建文件夹</h3>
 <form method="post" action="<%= Self %>">

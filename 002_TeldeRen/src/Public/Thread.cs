@@ -159,8 +159,8 @@ namespace TeldeRen.Public
 				Provider.RunText("EXEC ET_POPEM_CLEAR " + FileInfo.GetInt("FileId") + ",3");
 				Provider.RunText("EXEC ET_POPEM_INIT " + Items.GetInt("UserId") + "," + FileInfo.GetInt("FileId") + ",3," + StorageId + "," + ParentId);
 				
-				Provider.RunText("EXEC ET_RESOURCE_UPDATE " + FileInfo.GetInt("StorageId") + "," + FileInfo.GetInt("ParentId") + "," + FileInfo.GetInt("UserId"));
-				Provider.RunText("EXEC ET_RESOURCE_UPDATE " + StorageId + "," + ParentId + "," + FileInfo.GetInt("UserId"));
+				Provider.RunText("EXEC ET_RESOURCE_UPDATE " + FileInfo.GetInt("StorageId") + "," + FileInfo.GetInt("ParentId") + "," + FileInfo.GetInt("OwnerId"));
+				Provider.RunText("EXEC ET_RESOURCE_UPDATE " + StorageId + "," + ParentId + "," + FileInfo.GetInt("OwnerId"));
 				return true;
 			}
 			else
@@ -211,7 +211,7 @@ namespace TeldeRen.Public
 					Provider.RunText("EXEC ET_POPEM_INIT " + Items.GetInt("UserId") + "," + _FileNewInfo.GetInt("FileId") + ",3," + StorageId + "," + ParentId);
 				}				
 				
-				Provider.RunText("EXEC ET_RESOURCE_UPDATE " + FileInfo.GetInt("StorageId") + "," + FileInfo.GetInt("ParentId") + "," + FileInfo.GetInt("UserId"));
+				Provider.RunText("EXEC ET_RESOURCE_UPDATE " + FileInfo.GetInt("StorageId") + "," + FileInfo.GetInt("ParentId") + "," + FileInfo.GetInt("OwnerId"));
 				Provider.RunText("EXEC ET_RESOURCE_UPDATE " + StorageId + "," + ParentId + "," + Items.GetInt("UserId"));
 				return true;
 			}
