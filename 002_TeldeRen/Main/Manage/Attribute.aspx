@@ -21,15 +21,8 @@
         Editing = TeldeRen.Manage.Attribute.Detail(Current.Querys.GetInt("AttributeId"));
         Common.BindRepeater(TeldeRen.Manage.Attribute.Attributes(true), Items);
     }
-
-    /// <summary>The field types 1 to 8 as options, Selected chosen.</summary>
-    protected string TypeOptions(int Selected)
-    {
-        string Html = string.Empty;
-        for (int i = 1; i <= 8; i++) Html += "<option value=\"" + i + "\"" + (i == Selected ? " selected" : "") + ">" + TeldeRen.Manage.Attribute.TypeName(i) + "</option>";
-        return Html;
-    }
 </script>
+<!-- #include file="../Template/Options.inc" -->
 <% Global.Meta("Main/Template/Meta.html", "资源扩展属性"); Global.Head("Main/Template/Head.html", "System"); Guide.Manage("Main/Template/Manage.html", "Base"); Global.Result("<p class=\"ok\">{0}</p>", "<p class=\"error\">{0}</p>"); %>
 <table>
 <tr><th>名称</th><th>类型</th><th>必填</th><th>默认值</th><th>可选值</th><th></th></tr>
@@ -47,7 +40,7 @@
     <input type="hidden" name="VerityId" value="<%= Current.VerityId() %>" />
     <input type="hidden" name="AttributeId" value="<%= Editing.GetInt("AttributeId") %>" />
     <p><label>名称 <input type="text" name="Name" value="<%= HttpUtility.HtmlAttributeEncode(Editing.GetString("Name")) %>" /></label></p>
-    <p><label>类型 <select name="Type"><%= TypeOptions(Editing.GetInt("Type")) %></select></label></p>
+    <p><label>类型 <select name="Type"><%= Options(1, 8, TeldeRen.Manage.Attribute.TypeName, Editing.GetInt("Type")) %></select></label></p>
     <p><label>必填 <select name="Required"><option value="0">否</option><option value="1"<%= Editing.GetInt("Required") == 1 ? " selected" : "" %>>是</option></select></label></p>
     <p><label>默认值 <input type="text" name="Default" value="<%= HttpUtility.HtmlAttributeEncode(Editing.GetString("Default")) %>" /></label></p>
     <p><label>可选值（逗号分隔） <input type="text" name="Values" size="48" value="<%= HttpUtility.HtmlAttributeEncode(Editing.GetString("Values")) %>" /></label></p>

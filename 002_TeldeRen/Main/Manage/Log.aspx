@@ -24,13 +24,6 @@
             Common.LogStart, Common.LogEnd, Common.CurrentPageId, out Querys), Logs);
     }
 
-    protected string TypeOptions(int Selected)
-    {
-        string Html = string.Empty;
-        for (int i = 1; i <= 14; i++) Html += "<option value=\"" + i + "\"" + (i == Selected ? " selected" : "") + ">" + TeldeRen.Manage.Log.ObjectTypeName(i) + "</option>";
-        return Html;
-    }
-
     protected string PageUrl(int PageId)
     {
         CHash Forms = Current.Querys;
@@ -45,7 +38,7 @@
     <option value="<%= Common.GetTicket(true).GetInt("UserId") %>"<%= Common.LogOwnerId == Common.GetTicket(true).GetInt("UserId") ? " selected" : "" %>><%= HttpUtility.HtmlEncode(Common.GetTicket(true).GetString("Nick")) %></option>
     <%= Options(Users, "UserId", "Nick", Common.LogOwnerId) %></select></label>
     <label>用户分组 <select name="GradeId"><option value="">所有</option><%= Options(TeldeRen.Manage.Grade.GradeSelect(0), "GradeId", "FullName", Current.Querys.GetInt("GradeId")) %></select></label>
-    <label>对象 <select name="ObjectType"><option value="">所有</option><%= TypeOptions(Current.Querys.GetInt("ObjectType")) %></select></label>
+    <label>对象 <select name="ObjectType"><option value="">所有</option><%= Options(1, 14, TeldeRen.Manage.Log.ObjectTypeName, Current.Querys.GetInt("ObjectType")) %></select></label>
     <label>对象编号 <input type="text" name="ObjectId" size="4" value="<%= Current.Querys.GetInt("ObjectId") > 0 ? Current.Querys.GetInt("ObjectId").ToString() : "" %>" /></label>
     <label>从 <input type="text" name="Start" value="<%= Common.LogStart %>" /></label>
     <label>到 <input type="text" name="End" value="<%= Common.LogEnd %>" /></label>

@@ -21,14 +21,8 @@
         Editing = TeldeRen.Manage.Notice.Detail(Current.Querys.GetInt("NoticeId"));
         Common.BindRepeater(TeldeRen.Manage.Notice.Notices(), Items);
     }
-
-    protected string TypeOptions(int Selected)
-    {
-        string Html = string.Empty;
-        for (int i = 0; i <= 3; i++) Html += "<option value=\"" + i + "\"" + (i == Selected ? " selected" : "") + ">" + TeldeRen.Manage.Notice.TypeName(i) + "</option>";
-        return Html;
-    }
 </script>
+<!-- #include file="../Template/Options.inc" -->
 <% Global.Meta("Main/Template/Meta.html", "公告管理"); Global.Head("Main/Template/Head.html", "System"); Guide.Manage("Main/Template/Manage.html", "Notice"); Global.Result("<p class=\"ok\">{0}</p>", "<p class=\"error\">{0}</p>"); %>
 <table>
 <tr><th>标题</th><th>类型</th><th>发布</th><th>到期</th><th></th></tr>
@@ -46,7 +40,7 @@
     <input type="hidden" name="VerityId" value="<%= Current.VerityId() %>" />
     <input type="hidden" name="NoticeId" value="<%= Editing.GetInt("NoticeId") %>" />
     <p><label>标题 <input type="text" name="Name" size="48" value="<%= HttpUtility.HtmlAttributeEncode(Editing.GetString("Name")) %>" /></label></p>
-    <p><label>类型 <select name="Type"><%= TypeOptions(Editing.GetInt("Type")) %></select></label>
+    <p><label>类型 <select name="Type"><%= Options(0, 3, TeldeRen.Manage.Notice.TypeName, Editing.GetInt("Type")) %></select></label>
     <label>到期日期 <input type="text" name="Last" value="<%= Editing.GetInt("NoticeId") > 0 ? Editing.GetDateTime("Last").ToString("yyyy-MM-dd") : "" %>" /></label></p>
     <p><label>内容 <textarea name="Remark" rows="6" cols="60"><%= HttpUtility.HtmlEncode(Editing.GetString("Remark")) %></textarea></label></p>
     <p><label>横幅图片 <input type="file" name="Banner" /></label></p>

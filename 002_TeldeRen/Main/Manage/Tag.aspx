@@ -28,13 +28,6 @@
         Common.BindRepeater(TeldeRen.Manage.Tag.Tags(Forms.GetString("Keyword"), Forms.GetInt("Vouch"), Forms.GetInt("GroupId"), "Name Asc", Common.CurrentPageId, out Querys), Tags);
     }
 
-    protected string VouchOptions(int Selected)
-    {
-        string Html = string.Empty;
-        for (int i = 0; i <= 2; i++) Html += "<option value=\"" + i + "\"" + (i == Selected ? " selected" : "") + ">" + TeldeRen.Manage.Tag.VouchName(i) + "</option>";
-        return Html;
-    }
-
     protected string PageUrl(int PageId)
     {
         return "Tag.aspx?PageId=" + PageId + "&Keyword=" + HttpUtility.UrlEncode(Current.Querys.GetString("Keyword")) + "&Vouch=" + Current.Querys.GetInt("Vouch") + "&GroupId=" + Current.Querys.GetInt("GroupId");
@@ -44,7 +37,7 @@
 <% Global.Meta("Main/Template/Meta.html", "标签管理"); Global.Head("Main/Template/Head.html", "System"); Guide.Manage("Main/Template/Manage.html", "Tag"); Global.Result("<p class=\"ok\">{0}</p>", "<p class=\"error\">{0}</p>"); %>
 <form method="get" action="Tag.aspx">
     <label>关键字 <input type="text" name="Keyword" value="<%= HttpUtility.HtmlAttributeEncode(Current.Querys.GetString("Keyword")) %>" /></label>
-    <label>推荐 <select name="Vouch"><option value="">所有</option><%= VouchOptions(Current.Querys.IsNull("Vouch") ? -1 : Current.Querys.GetInt("Vouch")) %></select></label>
+    <label>推荐 <select name="Vouch"><option value="">所有</option><%= Options(0, 2, TeldeRen.Manage.Tag.VouchName, Current.Querys.IsNull("Vouch") ? -1 : Current.Querys.GetInt("Vouch")) %></select></label>
     <label>分组 <select name="GroupId"><option value="">所有</option><%= Options(Groups, "GroupId", "FullName", Current.Querys.GetInt("GroupId")) %></select></label>
     <input type="submit" value="查询" />
 </form>
@@ -60,7 +53,7 @@
 </table>
 <p>选中的标签：<button type="submit" name="Action" value="Delete">删除</button>
 移动到分组 <select name="TargetGroupId"><%= Options(Groups, "GroupId", "FullName", 0) %></select> <button type="submit" name="Action" value="Move">移动</button>
-设为 <select name="TargetVouch"><%= VouchOptions(1) %></select> <button type="submit" name="Action" value="Vouch">推荐</button></p>
+设为 <select name="TargetVouch"><%= Options(0, 2, TeldeRen.Manage.Tag.VouchName, 1) %></select> <button type="submit" name="Action" value="Vouch">推荐</button></p>
 </form>
 <p><a href="<%= PageUrl(Math.Max(1, Common.CurrentPageId - 1)) %>">上一页</a> <a href="<%= PageUrl(Common.CurrentPageId + 1) %>">下一页</a></p>
 <% if (Editing.GetInt("TagId") > 0) { %>
