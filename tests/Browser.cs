@@ -20,6 +20,12 @@ namespace TeldeRen.Tests
             return Response.StatusCode == HttpStatusCode.Redirect ? Get(Location(Response)) : Response.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Signs in on SignIn.aspx and gives where the page redirects to.</summary>
+        public string SignIn(string Username, string Password)
+        {
+            return Post("/Main/Member/SignIn.aspx", "Action", "SignIn", "Username", Username, "Password", Password);
+        }
+
         /// <summary>The bytes the address answers with.</summary>
         public byte[] GetBytes(string Url)
         {

@@ -16,7 +16,7 @@ namespace TeldeRen.Tests
         {
             Site.Request();
             Site.ResetDatabase();
-            Admin.Post("/Main/Member/SignIn.aspx", "Action", "SignIn", "Username", "admin", "Password", "admin");
+            Admin.SignIn("admin", "admin");
         }
 
         /// <summary>Posts the fields to the page as the administrator and gives the result line it then shows.</summary>
@@ -28,7 +28,7 @@ namespace TeldeRen.Tests
         static Browser SignedIn(string Username, string Password)
         {
             Browser Visitor = new Browser();
-            Visitor.Post("/Main/Member/SignIn.aspx", "Action", "SignIn", "Username", Username, "Password", Password);
+            Visitor.SignIn(Username, Password);
             return Visitor;
         }
 
@@ -53,7 +53,7 @@ namespace TeldeRen.Tests
 
             Assert.Equal("用户[dan]恢复成功", Do("/Main/Manage/User.aspx", "Action", "Covert", "UserId", Dan));
             Assert.Equal("修改用户[dan]密码成功", Do("/Main/Manage/User.aspx", "Action", "SetPassword", "UserId", Dan, "Password", "pw2"));
-            Assert.Equal("/Main/Personal/Default.aspx", new Browser().Post("/Main/Member/SignIn.aspx", "Action", "SignIn", "Username", "dan", "Password", "pw2"));
+            Assert.Equal("/Main/Personal/Default.aspx", new Browser().SignIn("dan", "pw2"));
 
             Assert.Equal("删除用户[dan]成功", Do("/Main/Manage/User.aspx", "Action", "Delete", "User", Dan));
             Assert.Equal(0, User.Detail("dan").GetInt("UserId"));
