@@ -35,19 +35,28 @@ namespace TeldeRen.Tests
         /// <summary>Posts the fields, with a VerityId taken from the page, and gives where the page redirects to.</summary>
         public string Post(string Url, params string[] NameValues)
         {
-            MultipartFormDataContent Content = new MultipartFormDataContent();
-            Content.Add(new StringContent(VerityId(Url)), "VerityId");
-            for (int i = 0; i + 1 < NameValues.Length; i += 2) Content.Add(new StringContent(NameValues[i + 1]), NameValues[i]);
-            return Send(Url, Content);
+            return Send(Url, Form(Url, NameValues));
+        }
+
+        /// <summary>Posts the fields to a page that answers with itself, and gives its text.</summary>
+        public string PostPage(string Url, params string[] NameValues)
+        {
+            return Client.PostAsync(Address + Url, Form(Url, NameValues)).Result.Content.ReadAsStringAsync().Result;
         }
 
         public string PostFile(string Url, string Field, string FileName, byte[] Data, params string[] NameValues)
         {
+            MultipartFormDataContent Content = Form(Url, NameValues);
+            Content.Add(new ByteArrayContent(Data), Field, FileName);
+            return Send(Url, Content);
+        }
+
+        MultipartFormDataContent Form(string Url, string[] NameValues)
+        {
             MultipartFormDataContent Content = new MultipartFormDataContent();
             Content.Add(new StringContent(VerityId(Url)), "VerityId");
             for (int i = 0; i + 1 < NameValues.Length; i += 2) Content.Add(new StringContent(NameValues[i + 1]), NameValues[i]);
-            Content.Add(new ByteArrayContent(Data), Field, FileName);
-            return Send(Url, Content);
+            return Content;
         }
 
         string Send(string Url, HttpContent Content)
@@ -71,7 +80,7 @@ namespace TeldeRen.Tests
         /// <summary>The text of the page's result line.</summary>
         public static string Result(string Page)
         {
-            return Regex.Match(Page, "<p class=\"(?:ok|error)\">([^<]*)</p>").Groups[1].Value;
+            return Regex.Match(Page, "<p class=\"(?:ok|error)\">(.*?)</p>").Groups[1].Value;
         }
     }
 }

@@ -44,7 +44,8 @@ namespace TeldeRen.Tests
         [Fact]
         public void UserIsCreatedFrozenRestoredGivenAPasswordAndDeleted()
         {
-            Assert.StartsWith("1 个新用户创建成功", Do("/Main/Manage/User.aspx", "Action", "Create", "Username", "dan", "Password", "pw1", "GradeId", "1"));
+            Assert.Contains("<p class=\"ok\">2 个新用户创建成功<br />创建新用户[dan]成功<br />创建新用户[eve]成功</p>",
+                Admin.Get(Admin.Post("/Main/Manage/User.aspx", "Action", "Create", "Username", "dan,eve", "Password", "pw1", "GradeId", "1")));
             string Dan = User.Detail("dan").GetString("UserId");
             Assert.Equal("用户[dan]冻结成功", Do("/Main/Manage/User.aspx", "Action", "Covert", "UserId", Dan));
             Assert.Contains("<td>冻结</td>", Admin.Get("/Main/Manage/User.aspx?Keyword=dan"));
@@ -132,6 +133,11 @@ namespace TeldeRen.Tests
             Assert.Equal("设置存储设备权限项目成功", Do(Page, "Action", "Set", "OwnerId", "1", "OwnerType", "2", "OwnerName", "默认分组", "PopemRead", "1"));
             Assert.Contains("默认分组（用户分组）</td><td>浏览 </td>", Admin.Get(Page));
             Assert.Equal(1, Popem.Detail(Ann, Base.ToInt(Storage), 1).GetInt("PopemRead"));
+            Assert.Matches("<td>存储设备</td>\\s*<td>管理员\\[管理员\\]创建新存储设备\\[共享\\]", Admin.Get("/Main/Manage/Log.aspx"));
+
+            Do(Page, "Action", "Set", "OwnerId", "0", "OwnerType", "2", "OwnerName", "所有用户", "PopemRead", "1");
+            Assert.Equal("删除存储设备权限项目成功", Do(Page, "Action", "Remove", "OwnerId", "0", "OwnerType", "2"));
+            Assert.True(Popem.Detail(0, 2, Base.ToInt(Storage), 1).IsNull("OwnerId"));
             Directory.Delete(Folder);
         }
 
@@ -174,6 +180,7 @@ namespace TeldeRen.Tests
             string Page = Admin.Get("/Main/Manage/Log.aspx?OwnerId=1");
             Assert.Contains("管理员[管理员]添加新用户分组[Staff]", Page);
             Assert.DoesNotContain("用户[ann]登录系统", Page);
+            Assert.Matches("<td>用户</td>\\s*<td>用户\\[ann\\]登录系统", Admin.Get("/Main/Manage/Log.aspx"));
 
             string Folder = Path.Combine(SiteSettings.SiteRoot, "Data", "BackUp");
             string Start = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), End = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");

@@ -45,13 +45,5 @@ namespace TeldeRen.Tests
             Stale["VerityId"] = Chukeh.Security.MD5.Encrypt(System.DateTime.Now.AddMinutes(-61).Ticks.ToString(), null);
             Assert.Equal(4, Member.JoinIn(Stale).Result);
         }
-
-        [Fact]
-        public void TrialLicenceLimitsTheUsers()
-        {
-            for (int i = 1; i <= 5; i++) Site.JoinIn("user" + i);
-            Assert.Equal(3, Member.JoinIn(Site.Form("Username", "user6", "Password", "x")).Result);
-            Assert.Equal(0, TeldeRen.Manage.User.Detail("user6").GetInt("UserId"));
-        }
     }
 }

@@ -64,7 +64,16 @@ namespace TeldeRen.Tests
             Assert.Equal("/Main/Personal/Info.aspx", Ann.Post("/Main/Member/SignIn.aspx", "Action", "SignIn", "Username", "ann", "Password", "secret"));
             Assert.Contains("<span id=\"user\">ann</span>", Ann.Get("/Main/Personal/Info.aspx"));
 
-            Assert.Contains("用户[ann]登录系统", Ann.Get("/Main/Personal/Log.aspx"));
+            Assert.Matches("<td>用户</td>\\s*<td>用户\\[ann\\]登录系统", Ann.Get("/Main/Personal/Log.aspx"));
+        }
+
+        [Fact]
+        public void RegistrationStopsAtTheTrialLimit()
+        {
+            for (int i = 1; i <= 4; i++) Site.JoinIn("user" + i);
+            Ann.Post("/Main/Member/JoinIn.aspx", "Action", "JoinIn", "Username", "ann", "Password", "secret", "Email", "ann@example.org");
+            Assert.Equal("用户已经达到了系统允许的最大上限 [5] 个，请联系管理员", Browser.Result(Ann.Get("/Main/Member/JoinIn.aspx")));
+            Assert.Equal(5, Base.ToInt(ShortSql.Scalar("DU_USER", "Count(*)", true, "UserId>0")));
         }
 
         [Fact]

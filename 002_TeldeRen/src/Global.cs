@@ -126,13 +126,15 @@ namespace TeldeRen
             CResult Result = CResult.CurrentResult(-1, string.Empty, true);
             if (Result.Result != -1)
             {
+                // {0} 成功行、{1} 失败行的开头，{2} 行尾
+                string Message = Result.Message.Replace("{0}", "<br />").Replace("{1}", "<br />").Replace("{2}", string.Empty);
                 if (Result.Result == 0)
                 {
-                    Current.Put(TrueHtml, Result.Message);
+                    Current.Put(TrueHtml, Message);
                 }
                 else
                 {
-                    Current.Put(FalseHtml, Result.Message);
+                    Current.Put(FalseHtml, Message);
                 }
             }
         }

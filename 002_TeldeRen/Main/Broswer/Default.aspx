@@ -98,7 +98,8 @@
 <p><button type="submit" name="Action" value="SetAttribute">设置扩展属性</button></p>
 <p><button type="submit" name="Action" value="Delete" formaction="Thread.aspx?<%= Back %>">删除</button>
 <button type="submit" name="Action" value="Rotate" formaction="Thread.aspx?RotateMode=0&amp;<%= Back %>">向左旋转</button>
-<button type="submit" name="Action" value="Rotate" formaction="Thread.aspx?RotateMode=1&amp;<%= Back %>">向右旋转</button></p>
+<button type="submit" name="Action" value="Rotate" formaction="Thread.aspx?RotateMode=1&amp;<%= Back %>">向右旋转</button>
+<button type="submit" name="Action" value="Send" formaction="../Personal/Message.aspx">发送给他人</button></p>
 <p>目标：存储设备 <select name="StorageId"><%= Options(TeldeRen.Public.Resource.GetTreeItems(0, 0, UserId, 1, 0), "StorageId", "Name", StorageId) %></select>
 文件夹 <select name="ParentId"><option value="0">根目录</option><%= Targets(0, "") %></select>
 <button type="submit" name="Action" value="MoveTo" formaction="Thread.aspx?<%= Back %>">移动</button>

@@ -36,31 +36,31 @@ namespace TeldeRen.Manage
             /// </summary>
             Extand,
             /// <summary>
-            /// 用户分组 = 5
+            /// 标签分组 = 5
             /// </summary>
             Group,
             /// <summary>
-            /// 系统配置 = 6
+            /// 用户分组 = 6
             /// </summary>
             Grade,
             /// <summary>
-            /// 管理员  = 7
+            /// 系统配置  = 7
             /// </summary>
             Config,
             /// <summary>
-            /// 用户  = 8
+            /// 管理员  = 8
             /// </summary>
             Manager,
             /// <summary>
-            /// 存储设备  = 9
+            /// 用户  = 9
             /// </summary>
             User,
             /// <summary>
-            /// 文件夹  = 10
+            /// 存储设备  = 10
             /// </summary>
             Storage,
             /// <summary>
-            /// 文件  = 11
+            /// 文件夹  = 11
             /// </summary>
             Folder,
             /// <summary>
@@ -95,19 +95,25 @@ namespace TeldeRen.Manage
                 case (int)ObjectType.Extand:
                     return "用户扩展属性";
                 case (int)ObjectType.Group:
-                    return "用户分组";
+                    return "标签分组";
                 case (int)ObjectType.Grade:
-                    return "系统配置";
+                    return "用户分组";
                 case (int)ObjectType.Config:
-                    return "管理员";
+                    return "系统配置";
                 case (int)ObjectType.Manager:
-                    return "用户";
+                    return "管理员";
                 case (int)ObjectType.User:
-                    return "存储设备";
+                    return "用户";
                 case (int)ObjectType.Storage:
-                    return "文件夹";
+                    return "存储设备";
                 case (int)ObjectType.Folder:
+                    return "文件夹";
+                case (int)ObjectType.File:
                     return "文件";
+                case (int)ObjectType.Tag:
+                    return "标签";
+                case (int)ObjectType.Notice:
+                    return "公告";
                 default:
                     return "未知对象";
             }

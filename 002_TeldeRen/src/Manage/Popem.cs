@@ -80,7 +80,7 @@ namespace TeldeRen.Manage
                 // Reading the row before removal keeps OwnerName available for the log after the
                 // row is gone.
                 CHash record = Detail(Forms.GetInt("OwnerId"), Forms.GetInt("OwnerType"), Forms.GetInt("ResourceId"), Forms.GetInt("ResourceType"));
-                if (record.GetInt("OwnerId") > 0)
+                if (!record.IsNull("OwnerId"))
                 {
                     if (ShortSql.Query("EXEC ET_POPEM_REMOVE " + Forms.GetInt("OwnerId") + "," + Forms.GetInt("OwnerType") + "," + Forms.GetInt("ResourceId") + "," + Forms.GetInt("ResourceType")) > 0)
                     {

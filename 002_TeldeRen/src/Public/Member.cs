@@ -75,7 +75,7 @@ namespace TeldeRen.Public
 			int Capacity=Common.APP_ACCREDIT.Users;
 			int UserCount=Base.ToInt(ShortSql.Scalar("DU_USER","Count(*)",true,"UserId>0"));
 			
-			if(Capacity > 0 && UserCount > Capacity)
+			if(Capacity > 0 && UserCount >= Capacity)
 				return new CResult(3,"用户已经达到了系统允许的最大上限 ["+Capacity+"] 个，请联系管理员");
 				
 			if(Forms.IsNull("Username") == true)

@@ -313,7 +313,7 @@ namespace TeldeRen.Public
 				
 				_FileNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
 				
-				Provider.RunText("EXEC ET_POPEM_INIT " + FolderInfo.GetInt("UserId") + "," + _FileNewInfo.GetInt("FolderId") + ",2," + StorageId + "," + ParentId);
+				Provider.RunText("EXEC ET_POPEM_INIT " + Items.GetInt("UserId") + "," + _FileNewInfo.GetInt("FolderId") + ",2," + StorageId + "," + ParentId);
 				return true;
 			}
 			else
