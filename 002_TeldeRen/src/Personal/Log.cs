@@ -17,24 +17,7 @@ namespace TeldeRen.Personal
 		/// </summary>
 		public static string ObjectTypeName(object Type)
 		{
-			switch(Chukeh.Base.ToInt(Type))
-			{
-				case 1:return "文件类型";
-				case 2:return "资源扩展属性";
-				case 3:return "资源分类";
-				case 4:return "用户扩展属性";
-				case 5:return "标签分组";
-				case 6:return "用户分组";
-				case 7:return "系统配置";
-				case 8:return "管理员";
-				case 9:return "用户";
-				case 10:return "存储设备";
-				case 11:return "文件夹";
-				case 12:return "文件";
-				case 13:return "标签";
-				case 14:return "公告";
-			}
-			return "未知对象";
+			return TeldeRen.Manage.Log.ObjectTypeName(Type);
 		}
 		#endregion
 
