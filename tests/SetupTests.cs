@@ -62,6 +62,8 @@ namespace TeldeRen.Tests
             Setup();
             Assert.Contains("database \"" + Database + "\" already exists", File.ReadAllText(Path.Combine(Target, "Install_Log.txt")));
             Assert.False(Exists(Database));
+            Assert.Equal(4, Directory.GetFiles(Path.Combine(Target, "Data"), "DataBase*.txt").Length);
+            Assert.DoesNotContain(Database, Common.APP_XMLREADER(Target + "/", "connectionSettings", "ConnectionString"));
         }
     }
 }

@@ -44,6 +44,8 @@ namespace TeldeRen_Library
                 // over a connection to itself.
                 RunSql(@"server=" + server + @";database=master;User ID=" + user + @";Password=" + pwd + @";connect timeout=300;", database, targetdir + @"Data\DataBaseDrop.txt", targetdir);
                 base.Rollback(savedState);
+                // The site is left unconfigured, with its scripts, and the install fails.
+                throw new InstallException("初始化数据库错误", e);
             }
 
             try
@@ -74,24 +76,32 @@ namespace TeldeRen_Library
         private void RunSql(string connection, string dataBaseName, string fileName, string targetDir)
         {
             SqlConnection conn = new SqlConnection(connection);
-            conn.Open();
-            // Placeholders are filled in before splitting. GO is a client batch separator, not
-            // T-SQL, so each line starting with GO (any case) ends a batch that is sent on its
-            // own.
-            string[] s = Regex.Split(File.ReadAllText(fileName).Replace("$DataBaseName$", dataBaseName).Replace("$TargetDir$", targetDir), "^GO", RegexOptions.Multiline | RegexOptions.IgnoreCase);//按GO分割
-            foreach (string sp in s)
+            try
             {
-                // Text before the first GO, between adjacent GO lines or after the last one can be
-                // blank, and such chunks are skipped.
-                if (sp != null && sp.Trim() != "")
+                conn.Open();
+                // Placeholders are filled in before splitting. GO is a client batch separator, not
+                // T-SQL, so each line starting with GO (any case) ends a batch that is sent on its
+                // own.
+                string[] s = Regex.Split(File.ReadAllText(fileName).Replace("$DataBaseName$", dataBaseName).Replace("$TargetDir$", targetDir), "^GO", RegexOptions.Multiline | RegexOptions.IgnoreCase);//按GO分割
+                foreach (string sp in s)
                 {
-                    SqlCommand cmd = new SqlCommand(sp, conn);
-                    cmd.ExecuteNonQuery();
-                    cmd.Dispose();
+                    // Text before the first GO, between adjacent GO lines or after the last one can be
+                    // blank, and such chunks are skipped.
+                    if (sp != null && sp.Trim() != "")
+                    {
+                        SqlCommand cmd = new SqlCommand(sp, conn);
+                        cmd.ExecuteNonQuery();
+                        cmd.Dispose();
+                    }
                 }
             }
-            conn.Close();
-            conn.Dispose();
+            finally
+            {
+                conn.Close();
+                // A pooled connection to the new database would keep the drop script from running.
+                SqlConnection.ClearPool(conn);
+                conn.Dispose();
+            }
         }
 
         private void Config(string connection, string nameSpace, string fileName)
