@@ -116,9 +116,10 @@ namespace TeldeRen.Tests
         }
 
         [Fact]
-        public void UnlicensedTypeIsRefusedAndACancelledUploadLeavesNoPart()
+        public void UnlicensedTypeAndAFileOverTheSpaceAreRefusedAndACancelledUploadLeavesNoPart()
         {
             Assert.Equal(new[] { "15" }, Upload("sea.jpg", new byte[] { 1, 2, 3 }, 10));
+            Assert.Equal("13", Call("Action=Upload&UserId=" + Ann + "&StorageId=1&FolderId=0&Size=" + 200 * 1024 * 1024 + "&Position=0&Block=10&FileId=" + Guid.NewGuid().ToString("N"), new byte[10], "big.zip"));
             string FileId = Guid.NewGuid().ToString("N");
             Assert.Equal("0", Call("Action=Upload&UserId=" + Ann + "&StorageId=1&FolderId=0&Size=20&Position=0&Block=10&FileId=" + FileId, new byte[10], "part.zip"));
             string Part = Path.Combine(Folder, "ZIP", FileId + ".ZIP.tmp");

@@ -34,6 +34,10 @@ namespace TeldeRen.Tests
             Assert.Equal(1, User.Detail(Eve).GetInt("GradeId"));
             Assert.Equal(2, Grade.Detail(1).GetInt("Users"));
 
+            Assert.Equal(0, Grade.Add(Site.Form("Name", "Peo_le", "ParentId", 0, "ParentPath", "", "Capacity", 1)).Result);
+            Assert.Equal(0, Grade.Delete(Site.Form("GradeId", ShortSql.Scalar("DS_GRADE", "GradeId", true, "Name='Peo_le'"))).Result);
+            Assert.Equal(Sales, Grade.Detail(Sales).GetInt("GradeId"));
+
             ShortSql.Update("DU_USER", "GradeId=" + Sales, true, "UserId=" + Eve);
             Assert.Equal(0, Grade.Delete(Site.Form("GradeId", Staff)).Result);
             Assert.Equal(0, Grade.Detail(Sales).GetInt("GradeId"));
@@ -58,6 +62,9 @@ namespace TeldeRen.Tests
 
             Assert.Equal(0, Group.Move(Site.Form("SelectGroupId", Trips, "TargetGroupId", Photos)).Result);
             Assert.Equal(2, Group.Detail(Photos).GetInt("Tags"));
+            Assert.Equal(0, Group.Add(Site.Form("Name", "Pictu_es", "ParentId", 0, "ParentPath", "")).Result);
+            Assert.Equal(0, Group.Delete(Site.Form("GroupId", ShortSql.Scalar("DS_GROUP", "GroupId", true, "Name='Pictu_es'"))).Result);
+            Assert.Equal(Trips, Group.Detail(Trips).GetInt("GroupId"));
             Assert.Equal(0, Group.Delete(Site.Form("GroupId", Photos)).Result);
             Assert.Equal(0, Group.Detail(Trips).GetInt("GroupId"));
             Assert.Equal(0, Tag.Tags(0, "Name Asc", 1, 10)[0].GetInt("GroupId"));

@@ -35,8 +35,11 @@ namespace TeldeRen.Tests
         [Fact]
         public void SiteNameIsChangedAndReset()
         {
-            Assert.Equal("修改系统配置成功", Do("/Main/Manage/Base.aspx", "Action", "Modify", "Name", "资料库", "CanBroswer", "true"));
+            Assert.Equal("修改系统配置成功", Do("/Main/Manage/Base.aspx", "Action", "Modify", "Name", "资料库", "CanBroswer", "true", "NoRobots", "true"));
             Assert.Contains("<title>资料库</title>", Admin.Get("/Default.aspx"));
+            string Robots = Path.Combine(SiteSettings.SiteRoot, "robots.txt");
+            Assert.EndsWith("Disallow: /", File.ReadAllText(Robots));
+            File.Delete(Robots);
             Assert.Equal("恢复默认配置成功", Do("/Main/Manage/Base.aspx", "Action", "Reset"));
             Assert.Contains("<title>示例网络存储管理系统</title>", Admin.Get("/Default.aspx"));
         }
@@ -49,6 +52,7 @@ namespace TeldeRen.Tests
             string Dan = User.Detail("dan").GetString("UserId");
             Assert.Equal("用户[dan]冻结成功", Do("/Main/Manage/User.aspx", "Action", "Covert", "UserId", Dan));
             Assert.Contains("<td>冻结</td>", Admin.Get("/Main/Manage/User.aspx?Keyword=dan"));
+            Assert.Contains("关键字[<b>dan&amp;eve</b>]", Admin.Get("/Main/Manage/User.aspx?Keyword=" + Uri.EscapeDataString("dan&eve")));
             Browser Visitor = SignedIn("dan", "pw1");
             Assert.Equal("您的帐号已被冻结，请联系管理员", Browser.Result(Visitor.Get("/Main/Member/SignIn.aspx")));
 
@@ -156,6 +160,7 @@ namespace TeldeRen.Tests
             Assert.Equal(People, Tag.GetInt("GroupId"));
             Assert.Equal(1, Tag.GetInt("Vouch"));
             Assert.Contains("<td>人物</td><td>正常</td>", Admin.Get("/Main/Manage/Tag.aspx?Vouch=1"));
+            Assert.Contains("关键字[<b>海&amp;山</b>]", Admin.Get("/Main/Manage/Tag.aspx?Keyword=" + Uri.EscapeDataString("海&山")));
         }
 
         [Fact]
@@ -174,8 +179,9 @@ namespace TeldeRen.Tests
         [Fact]
         public void LogIsFilteredByUserBackedUpAndDeleted()
         {
-            Site.JoinIn("ann");
-            SignedIn("ann", "pw-ann");
+            int Ann = Site.JoinIn("ann");
+            SignedIn("ann", "pw-ann").Post("/Main/Personal/Info.aspx", "Action", "SetInfo", "Nick", "Ann&Co");
+            Assert.Contains("用户[<b>Ann&amp;Co</b>]", Admin.Get("/Main/Manage/Log.aspx?OwnerId=" + Ann));
             Do("/Main/Manage/Grade.aspx", "Action", "Add", "Name", "Staff", "ParentId", "0", "ParentPath", "", "Capacity", "10");
             string Page = Admin.Get("/Main/Manage/Log.aspx?OwnerId=1");
             Assert.Contains("管理员[管理员]添加新用户分组[Staff]", Page);

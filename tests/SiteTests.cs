@@ -56,8 +56,9 @@ namespace TeldeRen.Tests
         [Fact]
         public void RegisterThenSignIn()
         {
-            Assert.Equal("/Main/Member/SignIn.aspx", Ann.Post("/Main/Member/JoinIn.aspx", "Action", "JoinIn", "Username", "ann", "Password", "secret", "Email", "ann@example.org"));
+            Assert.Equal("/Main/Member/SignIn.aspx", Ann.Post("/Main/Member/JoinIn.aspx", "Action", "JoinIn", "Username", "ann", "Password", "secret", "Email", "ann@example.org", "Manage", "2"));
             Assert.Equal("新用户[ann]注册成功", Browser.Result(Ann.Get("/Main/Member/SignIn.aspx")));
+            Assert.Equal(0, TeldeRen.Manage.User.Detail("ann").GetInt("Manage"));
 
             Assert.Equal("/Main/Member/SignIn.aspx", Ann.Post("/Main/Member/SignIn.aspx", "Action", "SignIn", "Username", "ann", "Password", "wrong"));
             Assert.Equal("您输入的密码不正确", Browser.Result(Ann.Get("/Main/Member/SignIn.aspx")));
@@ -74,6 +75,15 @@ namespace TeldeRen.Tests
             Ann.Post("/Main/Member/JoinIn.aspx", "Action", "JoinIn", "Username", "ann", "Password", "secret", "Email", "ann@example.org");
             Assert.Equal("用户已经达到了系统允许的最大上限 [5] 个，请联系管理员", Browser.Result(Ann.Get("/Main/Member/JoinIn.aspx")));
             Assert.Equal(5, Base.ToInt(ShortSql.Scalar("DU_USER", "Count(*)", true, "UserId>0")));
+        }
+
+        [Fact]
+        public void DesktopClientTicketSignsInOnlyWhenMinted()
+        {
+            int Id = Site.JoinIn("ann");
+            Assert.Equal("您还没有登录或者已离开太久", Browser.Result(Ann.Get("/Main/Personal/Info.aspx?TicketId=IFJLKSSC" + Id + "AEVPOKLO")));
+            string Ticket = Chukeh.Security.MD5.Encrypt("IFJLKSSC" + Id + "AEVPOKLO");
+            Assert.Contains("<span id=\"user\">ann</span>", new Browser().Get("/Main/Personal/Info.aspx?TicketId=" + Uri.EscapeDataString(Ticket)));
         }
 
         [Fact]
@@ -95,12 +105,16 @@ namespace TeldeRen.Tests
             JoinAndSignIn(Ann, "ann");
             int Field = TeldeRen.Manage.Extand.Extands()[0].GetInt("ExtandId");
 
-            Ann.Post("/Main/Personal/Info.aspx", "Action", "SetInfo", "Nick", "Annie", "Extand_Item_" + Field, "研发部");
+            Assert.Equal(0, TeldeRen.Manage.Extand.Add(Site.Form("Name", "入职", "Type", 3)).Result);
+            int Joined = Base.ToInt(ShortSql.Scalar("DS_EXTAND", "ExtandId", true, "Name='入职'"));
+
+            Ann.Post("/Main/Personal/Info.aspx", "Action", "SetInfo", "Nick", "Annie", "Extand_Item_" + Field, "研发部", "Extand_Item_" + Joined, "去年", "Manage", "2");
             string Page = Ann.Get("/Main/Personal/Info.aspx");
             Assert.Equal("编辑基本资料成功", Browser.Result(Page));
             Assert.Contains("value=\"研发部\"", Page);
-            CHash Row = TeldeRen.Manage.User.GetExtand(TeldeRen.Manage.User.Detail("ann").GetInt("UserId"))[0];
-            Assert.Equal("研发部", Row.GetString("ExtandValue"));
+            Assert.Contains("value=\"去年\"", Page);
+            Assert.Equal(0, TeldeRen.Manage.User.Detail("ann").GetInt("Manage"));
+            Assert.Equal("研发部", ShortSql.Scalar("DU_EXTAND", "ExtandValue", true, "UserId=" + TeldeRen.Manage.User.Detail("ann").GetInt("UserId"), "ExtandId=" + Field));
             Assert.Equal("Annie", TeldeRen.Manage.User.Detail("ann").GetString("Nick"));
 
             Ann.Post("/Main/Personal/Info.aspx", "Action", "SetSafe", "OldPassword", "wrong", "Password", "new", "Email", "ann@example.org");
@@ -139,6 +153,10 @@ namespace TeldeRen.Tests
 
             Assert.Contains("<span id=\"messages\">1</span>", Cat.Get("/Main/Personal/Default.aspx"));
             int Id = Base.ToInt(ShortSql.Scalar("DU_MESSAGE", "MessageId", true, "RecvName='bob'"));
+            Cat.Get("/Main/Personal/Message.aspx?MessageId=" + Id);
+            Cat.Post("/Main/Personal/Message.aspx", "Action", "Delete", "MessageId", Id.ToString());
+            Assert.Equal("删除消息失败", Browser.Result(Cat.Get("/Main/Personal/Message.aspx")));
+            Assert.Contains("<span id=\"messages\">1</span>", Bob.Get("/Main/Personal/Default.aspx"));
             Assert.Contains("明天九点", Bob.Get("/Main/Personal/Message.aspx?MessageId=" + Id));
             Assert.Contains("<span id=\"messages\">0</span>", Bob.Get("/Main/Personal/Default.aspx"));
             Assert.Contains("<span id=\"messages\">1</span>", Cat.Get("/Main/Personal/Default.aspx"));

@@ -374,7 +374,7 @@ namespace TeldeRen
         /// <returns></returns>
         public static CHash GetTicket(bool UsedCookie)
         {
-            int id = Base.ToInt(Current.Querys.GetString("TicketId").Replace("IFJLKSSC", "").Replace("AEVPOKLO", ""));
+            int id = Base.ToInt(MD5.Decrypt(Current.Querys.GetString("TicketId")).Replace("IFJLKSSC", "").Replace("AEVPOKLO", ""));
             if (Current.Session(TICKETSESSION) != null)
             {
                 return new CHash(MD5.Decrypt(Current.Session(TICKETSESSION).ToString()));
@@ -600,6 +600,7 @@ namespace TeldeRen
         public static string GetTextarea(Object Value)
         {
             string str = Base.ToString(Value);
+            str = str.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"");
             str = str.Replace("\r", "\\r");
             str = str.Replace("\n", "\\n");
             return str;
@@ -670,7 +671,7 @@ namespace TeldeRen
 
             foreach (string Key in Hash.Keys)
             {
-                strJson += (strJson == string.Empty ? "" : ",") + Key + @":""" + Hash[Key].ToString().Replace("\r", "\\r").Replace("\n", "\\n") + @"""";
+                strJson += (strJson == string.Empty ? "" : ",") + Key + @":""" + Hash[Key].ToString().Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") + @"""";
             }
 
             return "{" + strJson + "}";
@@ -683,7 +684,7 @@ namespace TeldeRen
         /// <returns></returns>
         public static string GetJSON(CResult Result)
         {
-            return "{ Result:" + Result.Result + ",Message:'" + Result.Message + "' }";
+            return "{ Result:" + Result.Result + ",Message:'" + GetTextarea(Result.Message) + "' }";
         }
 
         #endregion

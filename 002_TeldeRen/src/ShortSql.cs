@@ -24,9 +24,14 @@ namespace TeldeRen
             SqlProvider Provider = new SqlProvider(Common.APP_CONNECTIONSTRING);
             // The text is run exactly as given, so any value concatenated into QueryString must
             // already be numeric or escaped by the caller.
-            Provider.RunText(QueryString, out Rows);
-            // Dispose is reached only when RunText returns normally; an exception skips it.
-            Provider.Dispose();
+            try
+            {
+                Provider.RunText(QueryString, out Rows);
+            }
+            finally
+            {
+                Provider.Dispose();
+            }
             return Rows;
         }
         public static Object Scalar(String TableName, String FieldName, Boolean IsAnd, params String[] ParameterStrings)
@@ -45,8 +50,14 @@ namespace TeldeRen
 		{
 			CHash Record = new CHash();
 			SqlProvider Provider = new SqlProvider(Common.APP_CONNECTIONSTRING);
-			Provider.RunText(QueryString, out Record);
-			Provider.Dispose();
+			try
+			{
+				Provider.RunText(QueryString, out Record);
+			}
+			finally
+			{
+				Provider.Dispose();
+			}
 			return Record;
 		}
 		public static CHash Record(String TableName, String FieldName, Boolean IsAnd, params String[] ParameterStrings)
@@ -67,8 +78,14 @@ namespace TeldeRen
 		{
 			CTable Table = new CTable();
 			SqlProvider Provider = new SqlProvider(Common.APP_CONNECTIONSTRING);
-			Provider.RunText(QueryString, out Table);
-			Provider.Dispose();
+			try
+			{
+				Provider.RunText(QueryString, out Table);
+			}
+			finally
+			{
+				Provider.Dispose();
+			}
 			return Table;
 		}
 		public static CTable List(String TableName, String FieldName, Boolean IsAnd, params String[] ParameterStrings)
@@ -85,8 +102,14 @@ namespace TeldeRen
 		{
 			CTable Table = new CTable();
 			SqlProvider Provider = new SqlProvider(Common.APP_CONNECTIONSTRING);
-			Provider.RunProc(QueryString, Provider.CreateParameters(Parameters), PageId, PageSize, out Table);
-			Provider.Dispose();
+			try
+			{
+				Provider.RunProc(QueryString, Provider.CreateParameters(Parameters), PageId, PageSize, out Table);
+			}
+			finally
+			{
+				Provider.Dispose();
+			}
 			return Table;
 		}
 		public static CTable List(String TableName, Int32 PageId, Int32 PageSize, String FieldName, Boolean IsAnd, params String[] ParameterStrings)

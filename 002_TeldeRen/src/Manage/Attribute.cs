@@ -85,19 +85,19 @@ namespace TeldeRen.Manage {
 					// "{0}" is left as a literal placeholder in the stored markup so each rendered
 					// control can get its own id and name.
 					Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-						+"\" size=\"48\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+						+"\" size=\"48\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 					break;
 				case 2:
 					Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-						+"\" size=\"48\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+						+"\" size=\"48\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 					break;
 				case 3:
 					Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-						+" dateISO\" size=\"18\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为日期格式":HtmlText(Forms.GetString("Name"))) +"必须为日期格式\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+						+" dateISO\" size=\"18\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为日期格式":HtmlText(Forms.GetString("Name"))+"必须为日期格式") +"\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 					break;
 				case 4:
 					Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-						+" number\" size=\"18\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为数值格式":HtmlText(Forms.GetString("Name"))) +"必须为数值格式\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+						+" number\" size=\"18\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为数值格式":HtmlText(Forms.GetString("Name"))+"必须为数值格式") +"\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 					break;
 				case 5:
 					// The first option has an empty value. This lets the "required" class reject a
@@ -182,19 +182,19 @@ namespace TeldeRen.Manage {
 				switch(Forms.GetInt("Type")){
 					case 1:
 						Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-							+"\" size=\"48\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+							+"\" size=\"48\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 						break;
 					case 2:
 						Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-							+"\" size=\"48\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+							+"\" size=\"48\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空":HtmlText(Forms.GetString("Name"))) +"\"  value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 						break;
 					case 3:
 						Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-							+" dateISO\" size=\"18\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为日期格式":HtmlText(Forms.GetString("Name"))) +"必须为日期格式\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+							+" dateISO\" size=\"18\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为日期格式":HtmlText(Forms.GetString("Name"))+"必须为日期格式") +"\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 						break;
 					case 4:
 						Forms["Html"] = "<input id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\"text"+ (Forms.GetInt("Required")==1?" required":"")
-							+" number\" size=\"18\"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为数值格式":HtmlText(Forms.GetString("Name"))) +"必须为数值格式\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
+							+" number\" size=\"18\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"不能为空，且必须为数值格式":HtmlText(Forms.GetString("Name"))+"必须为数值格式") +"\" value=\""+ HtmlText(Forms.GetString("Default")) +"\" />";
 						break;
 					case 5:
 						string	_Select = "<select id=\"Attribute_Item_{0}\" name=\"Attribute_Item_{0}\" class=\""+ (Forms.GetInt("Required")==1?"required":"") +"\" title=\""+ (Forms.GetInt("Required")==1?HtmlText(Forms.GetString("Name"))+"必须选择":HtmlText(Forms.GetString("Name"))) +"\"   ><option value=\"\">- "+ HtmlText(Forms.GetString("Name")) +" -</option>";

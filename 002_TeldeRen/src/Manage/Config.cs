@@ -128,7 +128,7 @@ namespace TeldeRen.Manage
                 //robots.txt处理
                 if (Common.APP_DISABLEDROBOT)
                 {
-                    CFile.SetFileText(Current.PhysicalPath + "robots.txt", false, "User-agent: *\r\nDisallow:");
+                    CFile.SetFileText(Current.PhysicalPath + "robots.txt", false, "User-agent: *\r\nDisallow: /");
                 }
                 else
                 {

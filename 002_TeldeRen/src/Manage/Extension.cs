@@ -82,6 +82,10 @@ namespace TeldeRen.Manage
                 {
                     return new CResult(3, "您没有软件应用授权，无法添加软件类型 [" + Forms["Extension"] + "]");
                 }
+                if (GetId(0, Forms.GetString("Extension")) > 0)
+                {
+                    return new CResult(2, "文件类型 [" + Forms["Extension"] + "] 已经存在");
+                }
                 //临时文件名
                 string SourceFileName = "xxx." + Forms["Extension"];
                 //获取文件类型图标
@@ -94,11 +98,7 @@ namespace TeldeRen.Manage
                 Forms.Add("LargeIcon", "Data/Extension/Large_" + Forms["Extension"] + ".jpg");
                 Forms.Add("ThumbIcon", "Data/Extension/Thumb_" + Forms["Extension"] + ".jpg");
 
-                if (GetId(0, Forms.GetString("Extension")) > 0)
-                {
-                    return new CResult(2, "文件类型 [" + Forms["Extension"] + "] 已经存在");
-                }
-                else if (ShortSql.Insert("DS_EXTENSION", Forms) > 0)
+                if (ShortSql.Insert("DS_EXTENSION", Forms) > 0)
                 {
                     AppendLog(GetId(0, Forms.GetString("Extension")), Forms.GetString("Extension"), "管理员[{0}]添加新文件类型[{1}]");
                     return new CResult(0, "添加新文件类型成功");

@@ -24,7 +24,7 @@ namespace TeldeRen.Manage
             if ((hash = Detail(ParentId)).GetInt("GradeId") > 0)
             {
                 fieldList = "*, (Path + Name) As FullName";
-                return ShortSql.List("DS_GRADE", fieldList, false, new string[] { "GradeId=" + ParentId, "Path Like '" + Escape(hash.GetString("FullName")) + ">%'", "FullName Asc" });
+                return ShortSql.List("DS_GRADE", fieldList, false, new string[] { "GradeId=" + ParentId, "Path Like '" + EscapeLike(hash.GetString("FullName")) + ">%' Escape '\\'", "FullName Asc" });
             }
 
             fieldList = "*, (Path + Name) As FullName";
@@ -95,7 +95,7 @@ namespace TeldeRen.Manage
                 CHash hash;
                 if ((hash = Detail(Forms.GetInt("GradeId"))).GetInt("GradeId") > 0)
                 {
-                    if (ShortSql.Delete("DS_GRADE", false, new string[] { "GradeId=" + hash.GetInt("GradeId"), "Path Like '" + Escape(hash["FullName"]) + ">%'" }) > 0)
+                    if (ShortSql.Delete("DS_GRADE", false, new string[] { "GradeId=" + hash.GetInt("GradeId"), "Path Like '" + EscapeLike(hash["FullName"]) + ">%' Escape '\\'" }) > 0)
                     {
                         ShortSql.Query("EXEC ET_GRADE_DELETE " + hash.GetInt("GradeId"));
                         AppendLog(hash.GetInt("GradeId"), hash.GetString("Name"), "管理员[{0}]删除用户分组[{1}]");
@@ -151,7 +151,7 @@ namespace TeldeRen.Manage
                 {
                     if ((hash2 = Detail(Forms.GetInt("TargetGradeId"))).GetInt("GradeId") > 0)
                     {
-                        int rowsAffected = ShortSql.Update("DU_USER", "GradeId=" + Forms.GetInt("TargetGradeId") + ",GradePath='" + Escape(hash2["Path"]) + "'", false, new string[] { "GradeId=" + Forms.GetInt("SelectGradeId"), "GradePath Like '" + Escape(hash.GetString("Path") + hash.GetString("Name")) + ">%'" });
+                        int rowsAffected = ShortSql.Update("DU_USER", "GradeId=" + Forms.GetInt("TargetGradeId") + ",GradePath='" + Escape(hash2["Path"]) + "'", false, new string[] { "GradeId=" + Forms.GetInt("SelectGradeId"), "GradePath Like '" + EscapeLike(hash.GetString("Path") + hash.GetString("Name")) + ">%' Escape '\\'" });
                         if (rowsAffected > 0)
                         {
                             ShortSql.Query("EXEC ET_GRADE_RESTAT");
@@ -200,6 +200,11 @@ namespace TeldeRen.Manage
         private static string Escape(object value)
         {
             return Convert.ToString(value).Replace("'", "''");
+        }
+
+        private static string EscapeLike(object value)
+        {
+            return Escape(value).Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_").Replace("[", "\\[");
         }
     }
 }

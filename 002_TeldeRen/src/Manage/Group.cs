@@ -23,7 +23,7 @@ namespace TeldeRen.Manage
             if ((hash = Detail(ParentId)).GetInt("GroupId") > 0)
             {
                 fieldList = "*, (Path + Name) As FullName";
-                return ShortSql.List("DS_GROUP", fieldList, false, new string[] { "GroupId=" + ParentId, "Path Like '" + Escape(hash.GetString("FullName")) + ">%'", "FullName Asc" });
+                return ShortSql.List("DS_GROUP", fieldList, false, new string[] { "GroupId=" + ParentId, "Path Like '" + EscapeLike(hash.GetString("FullName")) + ">%' Escape '\\'", "FullName Asc" });
             }
 
             fieldList = "*, (Path + Name) As FullName";
@@ -77,7 +77,7 @@ namespace TeldeRen.Manage
                 CHash hash;
                 if ((hash = Detail(Forms.GetInt("GroupId"))).GetInt("GroupId") > 0)
                 {
-                    if (ShortSql.Delete("DS_GROUP", false, new string[] { "GroupId=" + hash.GetInt("GroupId"), "Path Like '" + Escape(hash["FullName"]) + ">%'" }) > 0)
+                    if (ShortSql.Delete("DS_GROUP", false, new string[] { "GroupId=" + hash.GetInt("GroupId"), "Path Like '" + EscapeLike(hash["FullName"]) + ">%' Escape '\\'" }) > 0)
                     {
                         ShortSql.Query("EXEC ET_GROUP_DELETE " + hash.GetInt("GroupId"));
                         AppendLog(hash.GetInt("GroupId"), hash.GetString("Name"), "管理员[{0}]删除标签分组[{1}]");
@@ -126,7 +126,7 @@ namespace TeldeRen.Manage
                 {
                     if ((hash2 = Detail(Forms.GetInt("TargetGroupId"))).GetInt("GroupId") > 0)
                     {
-                        int rowsAffected = ShortSql.Update("DR_TAG", "GroupId=" + Forms.GetInt("TargetGroupId") + ",GroupPath='" + Escape(hash2["Path"]) + "'", false, new string[] { "GroupId=" + Forms.GetInt("SelectGroupId"), "GroupPath Like '" + Escape(hash.GetString("Path") + hash.GetString("Name")) + ">%'" });
+                        int rowsAffected = ShortSql.Update("DR_TAG", "GroupId=" + Forms.GetInt("TargetGroupId") + ",GroupPath='" + Escape(hash2["Path"]) + "'", false, new string[] { "GroupId=" + Forms.GetInt("SelectGroupId"), "GroupPath Like '" + EscapeLike(hash.GetString("Path") + hash.GetString("Name")) + ">%' Escape '\\'" });
                         if (rowsAffected > 0)
                         {
                             ShortSql.Query("EXEC ET_GROUP_RESTAT");
@@ -174,6 +174,11 @@ namespace TeldeRen.Manage
         private static string Escape(object value)
         {
             return Convert.ToString(value).Replace("'", "''");
+        }
+
+        private static string EscapeLike(object value)
+        {
+            return Escape(value).Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_").Replace("[", "\\[");
         }
     }
 }

@@ -144,7 +144,7 @@ namespace TeldeRen.Manage
                 }
                 else
                 {
-                    Querys = Querys + "用户[<b>" + ShortSql.Scalar("DU_USER", "Nick", true, "UserId=" + UserId) + "</b>]";
+                    Querys = Querys + "用户[<b>" + System.Web.HttpUtility.HtmlEncode(Base.ToString(ShortSql.Scalar("DU_USER", "Nick", true, "UserId=" + UserId))) + "</b>]";
                 }
             }
             if (GradeId > 0)

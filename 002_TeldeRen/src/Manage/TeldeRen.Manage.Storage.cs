@@ -40,7 +40,7 @@ namespace TeldeRen.Manage {
 		public static string PrecentName(Object Capacity,Object Used) {
 			Double capacity = Base.ToLong(Capacity);
 			Double used = Base.ToLong(Used);
-			return (Math.Round(used * 100 / capacity, 2)).ToString();
+			return capacity > 0 ? (Math.Round(used * 100 / capacity, 2)).ToString() : "0";
 		}
 		/// <summary>
 		/// 获取存储设备容量文本值 

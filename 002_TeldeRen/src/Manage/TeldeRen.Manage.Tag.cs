@@ -66,7 +66,7 @@ namespace TeldeRen.Manage {
 			Querys = String.Empty;
 			if (!Base.IsNull(Keyword)) {
 				Query.Add("(Name Like '%"+SqlText(Keyword)+"%' Or Synonym Like '%"+SqlText(Keyword)+"%')");
-				Querys += "关键字[<b>"+Keyword+"</b>]";
+				Querys += "关键字[<b>"+HttpUtility.HtmlEncode(Keyword)+"</b>]";
 			}
 			if (Vouch > 0) {
 				Query.Add("Vouch="+Vouch);
@@ -122,7 +122,7 @@ namespace TeldeRen.Manage {
 							Insert.Add("GroupPath",GroupInfo.GetString("Path"));
 							if (ShortSql.Insert("DR_TAG",Insert) > 0) {
 								Default++;
-								AppendLog(GetId(0,Tags[i]),Tags[i],"管理员[{0}]添加了新标签[{1}]");
+								AppendLog(GetId(0,Tags[i].Trim()),Tags[i],"管理员[{0}]添加了新标签[{1}]");
 								Query += "{0}添加新标签[" + Tags[i] + "]成功{2}";
 							} else {
 								Query += "{1}添加新标签[" + Tags[i] + "]失败{2}";

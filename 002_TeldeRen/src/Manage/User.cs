@@ -59,7 +59,7 @@ namespace TeldeRen.Manage
             if (!Base.IsNull(Keyword))
             {
                 List.Add("(Username='" + SqlEscape(Keyword) + "' Or Nick='" + SqlEscape(Keyword) + "' Or Email='" + SqlEscape(Keyword) + "')");
-                Querys += "关键字[<b>" + Keyword + "</b>]";
+                Querys += "关键字[<b>" + HttpUtility.HtmlEncode(Keyword) + "</b>]";
             }
             if (State != -1)
             {
@@ -171,7 +171,7 @@ namespace TeldeRen.Manage
                         if (ShortSql.Insert("DU_USER", Forms2) > 0)
                         {
                             success++;
-                            AppendLog(GetId(Names[i]), Names[i], "管理员[{0}]创建了新用户[{1}]");
+                            AppendLog(GetId(Names[i].Trim()), Names[i], "管理员[{0}]创建了新用户[{1}]");
                             message += "{0}创建新用户[" + Names[i] + "]成功{2}";
                         }
                         else
@@ -438,7 +438,7 @@ namespace TeldeRen.Manage
                             CHash Forms2 = new CHash();
                             Forms2.Add("ExtandType", TypeId);
                             Forms2.Add("ExtandValue", Extands.GetString(Key));
-                            if (!string.IsNullOrEmpty(Column))
+                            if (!string.IsNullOrEmpty(Column) && (Column == "NumberValue" ? decimal.TryParse(Extands.GetString(Key), out _) : DateTime.TryParse(Extands.GetString(Key), out _)))
                             {
                                 Forms2.Add(Column, Column == "NumberValue" ? (object)decimal.Parse(Extands.GetString(Key)) : DateTime.Parse(Extands.GetString(Key)));
                             }
@@ -453,7 +453,7 @@ namespace TeldeRen.Manage
                             Forms2.Add("ExtandName", Info.GetString("Name"));
                             Forms2.Add("ExtandType", TypeId);
                             Forms2.Add("ExtandValue", Extands.GetString(Key));
-                            if (!string.IsNullOrEmpty(Column))
+                            if (!string.IsNullOrEmpty(Column) && (Column == "NumberValue" ? decimal.TryParse(Extands.GetString(Key), out _) : DateTime.TryParse(Extands.GetString(Key), out _)))
                             {
                                 Forms2.Add(Column, Column == "NumberValue" ? (object)decimal.Parse(Extands.GetString(Key)) : DateTime.Parse(Extands.GetString(Key)));
                             }

@@ -52,9 +52,10 @@ namespace TeldeRen.Personal
                     string Birthday = Forms["BirthdayYear"] + "-" + Forms["BirthdayMonth"] + "-" + Forms["BirthdayDay"];
                     DateTime DefaultTime = DateTime.Now;
                     DateTime NewBirthday = Chukeh.Base.ToDateTime(Birthday, DefaultTime.AddDays(1));
+                    CHash InfoRow = new CHash();
                     if (NewBirthday < DateTime.Now)
                     {
-                        Forms.Add("Birthday", NewBirthday);
+                        InfoRow.Add("Birthday", NewBirthday);
                     }
 
                     //检查昵称是否留空
@@ -62,16 +63,17 @@ namespace TeldeRen.Personal
                     {
                         Forms["Nick"] = UserRow["Username"];
                     }
+                    InfoRow.Add("Nick", Forms["Nick"]);
 
                     //保存记录
-                    if (ShortSql.Update("DU_USER", Forms, true, "UserId=" + UserRow.GetInt("UserId")) > 0)
+                    if (ShortSql.Update("DU_USER", InfoRow, true, "UserId=" + UserRow.GetInt("UserId")) > 0)
                     {
                         CHash FollowHash = new CHash();
                         Current.Querys.CopyByPrefix("Extand_Item_", ref FollowHash);
                         TeldeRen.Manage.User.SetExtand(UserRow, FollowHash);
 
                         //插入管理日志
-                        AppendLog(UserRow.GetInt("UserId"), UserRow.GetString("Nick"), "用户[{0}]编辑基本资料");
+                        AppendLog(UserRow.GetInt("UserId"), Forms.GetString("Nick"), "用户[{0}]编辑基本资料");
 
                         return new CResult(0, "编辑基本资料成功");
                     }
@@ -159,12 +161,6 @@ namespace TeldeRen.Personal
                 CHash UserRow = Ticket;
                 if (UserRow.GetInt("UserId") > 0)
                 {
-                    //删除原有图片
-                    if (!UserRow.IsNull("Header"))
-                    {
-                        Chukeh.IO.CFile.FileDelete(Chukeh.IO.CFile.GetPhysicalPath("~" + UserRow.GetString("Header")));
-                    }
-
                     //获取文件名
                     string HeaderFileName = CFile.GetGuidFileName(".jpg");
                     //获取物理路径
@@ -174,6 +170,12 @@ namespace TeldeRen.Personal
                     Chukeh.Current.SavePostedHeader(HeaderFileFull, true, Forms.GetInt("CutTop"), Forms.GetInt("CutLeft"), 120, "Header");
                     if (System.IO.File.Exists(HeaderFileFull))
                     {
+                        //删除原有图片
+                        if (!UserRow.IsNull("Header"))
+                        {
+                            Chukeh.IO.CFile.FileDelete(Chukeh.IO.CFile.GetPhysicalPath("~" + UserRow.GetString("Header")));
+                        }
+
                         if (ShortSql.Update("DU_USER", "Header=Data/Header/Header_" + HeaderFileName, true, "UserId=" + UserRow.GetInt("UserId")) > 0)
                         {
                             //插入管理日志

@@ -22,8 +22,9 @@ namespace TeldeRen.Personal
 
 		public static CHash Read(int Id)
 		{
-			ShortSql.Update("DU_MESSAGE", "State=1", true, "MessageId="+Id);
-			return ShortSql.Record("DU_MESSAGE", "*", true, "MessageId="+Id);
+			int UserId=Common.GetTicket(true).GetInt("UserId");
+			ShortSql.Update("DU_MESSAGE", "State=1", true, "MessageId="+Id, "RecvId="+UserId);
+			return ShortSql.Record("DU_MESSAGE", "*", true, "MessageId="+Id, "RecvId="+UserId);
 		}
 
 		public static CResult Post(CHash Forms)
@@ -91,7 +92,7 @@ namespace TeldeRen.Personal
 			if(Current.VerityId(Forms.GetString("VerityId"),60)==false)
 				return new CResult(5,"不安全或非法操作，请重试");
       
-			if(ShortSql.Delete("DU_MESSAGE",true,"MessageId="+Forms.GetInt("MessageId")) > 0)
+			if(ShortSql.Delete("DU_MESSAGE",true,"MessageId="+Forms.GetInt("MessageId"),"RecvId="+Common.GetTicket(true).GetInt("UserId")) > 0)
 				return new CResult(0,"删除消息成功");
 			else
 				return new CResult(1,"删除消息失败");

@@ -81,7 +81,7 @@ namespace TeldeRen.Public
                 "State=0", "RecvId=" + userid, "First Desc", "MessageId Desc");
             for (int i = 0; i < Messages.Count; i++)
             {
-                string[] files = Messages[i].GetString("Resources").Split(Convert.ToChar(","));
+                string[] files = Messages[i].GetString("Resources").Split(new char[] { Convert.ToChar(",") }, StringSplitOptions.RemoveEmptyEntries);
                 HttpContext.Current.Response.Write("I=" + Messages[i].GetString("MessageId") + ",T=" + Messages[i].GetString("Name") + ",P=" + Messages[i].GetString("SendId") + ",U=" + Messages[i].GetString("SendName") + ",D=" + Messages[i].GetString("First") + ",A=" + (files.Length > 0 ? files[0].Split(Convert.ToChar("|")).Length : 0) + "\n");
             }
 
@@ -94,7 +94,7 @@ namespace TeldeRen.Public
             CTable Borads = TeldeRen.Manage.Notice.Notices(0, userid, 0);
             for (int i = 0; i < Borads.Count; i++)
             {
-                HttpContext.Current.Response.Write("I=" + Borads[i].GetString("NoticeId") + ",T=" + Borads[i].GetString("Name") + ",T=" + Borads[i].GetString("First") + "\n");
+                HttpContext.Current.Response.Write("I=" + Borads[i].GetString("NoticeId") + ",T=" + Borads[i].GetString("Name") + ",D=" + Borads[i].GetString("First") + "\n");
             }
 
             HttpContext.Current.Response.Write("");
@@ -166,7 +166,7 @@ namespace TeldeRen.Public
                             Record.Add("OwnerName", "匿名访客");
                             Record.Add("OwnerPath", "");
                         }
-                        Record.Add("OwnerIP", User.GetString("IP"));
+                        Record.Add("OwnerIP", Current.UserAddress);
                         if (folderid > 0)
                         {
                             CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
@@ -243,7 +243,7 @@ namespace TeldeRen.Public
                         long UserSize = User.GetLong("Used");
                         long StorageUsed = Storage.GetLong("Capacity");
                         long StorageSize = Storage.GetLong("Used");
-                        long SourceSize = PostedFile.InputStream.Length;
+                        long SourceSize = Math.Max(size, PostedFile.InputStream.Length);
                         if (StorageSize + SourceSize > StorageUsed)
                         {
                             HttpContext.Current.Response.Write("13");
@@ -315,7 +315,7 @@ namespace TeldeRen.Public
                                             Record.Add("OwnerName", "匿名访客");
                                             Record.Add("OwnerPath", "");
                                         }
-                                        Record.Add("OwnerIP", User.GetString("IP"));
+                                        Record.Add("OwnerIP", Current.UserAddress);
                                         if (folderid > 0)
                                         {
                                             CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
@@ -524,6 +524,7 @@ namespace TeldeRen.Public
 				Stream str = new FileStream(offFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 				if (position >= str.Length)
 				{
+                    str.Close();
                     HttpContext.Current.Response.Clear();
                     HttpContext.Current.Response.AddHeader("Content-Length", "0");
                     HttpContext.Current.Response.Write("0");

@@ -109,7 +109,11 @@ namespace TeldeRen.Public
 
 			Forms["Password"]=DES.Encrypt(Forms["Password"].ToString(),null);
 			//-------------注册新会员-------------
-			if(ShortSql.Insert("DU_USER",Forms)>0)
+			CHash Record=new CHash();
+			foreach(string Column in new string[]{"Username","Password","Nick","Email","Birthday","GradeId","GradePath","Capacity"})
+				if(Forms.ContainsKey(Column))
+					Record.Add(Column,Forms[Column]);
+			if(ShortSql.Insert("DU_USER",Record)>0)
 			{
 				if(Forms.GetInt("GradeId")>0)
 					ShortSql.Query("EXEC ET_GRADE_RESTAT");

@@ -41,8 +41,8 @@ namespace TeldeRen.Public
         public static CTable Resources(string ResourceIds, string ResourceTypes)
         {
             // ResourceIds and ResourceTypes are parallel lists joined by "|", paired by position.
-            string[] Ids = ResourceIds.Split(Convert.ToChar("|"));
-            string[] Types = ResourceTypes.Split(Convert.ToChar("|"));
+            string[] Ids = Base.ToString(ResourceIds).Split(Convert.ToChar("|"));
+            string[] Types = Base.ToString(ResourceTypes).Split(Convert.ToChar("|"));
 
             if (!Base.IsNull(ResourceIds) && Ids.Length > 0)
             {

@@ -733,6 +733,11 @@ namespace TeldeRen.Public
 						return new CResult(4, "[" + DateTime.Now + "] 目标路径 <label>" + HtmlText(_URLPath) + "</label> 已存在同名文件 <label>" + HtmlText(_FileInfo["Name"]) + "</label>");
 					}
 
+					if ( ResourcePopem(FileId, 3, Items, Provider).GetInt("PopemEdit") <= 0 )
+					{
+						return new CResult(6, "[" + DateTime.Now + "] 没有文件 <label>" + HtmlText(_FileInfo["Name"]) + "</label> 的移动权限");
+					}
+
 					if ( _PathPopem.GetInt("PopemWrite") > 0 )
 					{
 						bool _IsUpdate = true;
@@ -740,15 +745,19 @@ namespace TeldeRen.Public
 						if ( _StorageOld.GetInt("StorageId") != _StorageInfo.GetInt("StorageId") ) //不同存储设备移动
 						{
 							_IsUpdate = false;
+							//同一存储设备上的复制文件共用的原文件保留
+							bool _Shared = ExistsFileName(_StorageOld.GetInt("StorageId"), _FileInfo.GetString("FileName"), Provider);
 							
 							//移动文件
-							if ( CFile.FileMoveTo(_StorageOld.GetString("Path") + _FileInfo.GetString("FileName"), _StorageInfo.GetString("Path") + _FileInfo.GetString("FileName"), true).Result == 0 )
+							if ( CFile.FileCopyTo(_StorageOld.GetString("Path") + _FileInfo.GetString("FileName"), _StorageInfo.GetString("Path") + _FileInfo.GetString("FileName"), true).Result == 0 )
 							{
-								CFile.FileDelete(_StorageOld.GetString("Path") + _FileInfo.GetString("FileName"));
-
 								//移动预览文件
-								CFile.FileMoveTo(_StorageOld.GetString("Path") + _FileInfo.GetString("Preview"), _StorageInfo.GetString("Path") + _FileInfo.GetString("Preview"), true);
-								CFile.FileDelete(_StorageOld.GetString("Path") + _FileInfo.GetString("Preview"));
+								CFile.FileCopyTo(_StorageOld.GetString("Path") + _FileInfo.GetString("Preview"), _StorageInfo.GetString("Path") + _FileInfo.GetString("Preview"), true);
+								if ( !_Shared )
+								{
+									CFile.FileDelete(_StorageOld.GetString("Path") + _FileInfo.GetString("FileName"));
+									CFile.FileDelete(_StorageOld.GetString("Path") + _FileInfo.GetString("Preview"));
+								}
 								
 								_IsUpdate = true;	
 							}
@@ -799,9 +808,14 @@ namespace TeldeRen.Public
 					
 					string _URLPath = QueryPath(ParentId, _StorageInfo, _FolderInfoTarget, Provider);
 
-					if ( _FolderInfo.GetInt("FolderId") == ParentId )
+					if ( _FolderInfo.GetInt("FolderId") == ParentId || ( _FolderInfo.GetInt("StorageId") == StorageId && _URLPath.StartsWith(_FolderInfo.GetString("Path") + _FolderInfo.GetString("Name") + "/") ) )
 					{
-						return new CResult(3, "[" + DateTime.Now + "] 目标路径 <label>" + HtmlText(_URLPath) + "</label> 不能为文件夹 <label>" + HtmlText(_FolderInfo["Name"]) + "</label> 自己");
+						return new CResult(3, "[" + DateTime.Now + "] 目标路径 <label>" + HtmlText(_URLPath) + "</label> 不能为文件夹 <label>" + HtmlText(_FolderInfo["Name"]) + "</label> 自己或其子文件夹");
+					}
+
+					if ( ResourcePopem(FolderId, 2, Items, Provider).GetInt("PopemEdit") <= 0 )
+					{
+						return new CResult(5, "[" + DateTime.Now + "] 没有文件夹 <label>" + HtmlText(_FolderInfo["Name"]) + "</label> 的移动权限");
 					}
 
 					if ( _PathPopem.GetInt("PopemCreate") > 0 )
@@ -978,9 +992,9 @@ namespace TeldeRen.Public
 					
 					string _URLPath = QueryPath(ParentId, _StorageInfo, _FolderInfoTarget, Provider);
 					
-					if ( _FolderInfo.GetInt("FolderId") == ParentId )
+					if ( _FolderInfo.GetInt("FolderId") == ParentId || ( _FolderInfo.GetInt("StorageId") == StorageId && _URLPath.StartsWith(_FolderInfo.GetString("Path") + _FolderInfo.GetString("Name") + "/") ) )
 					{
-						return new CResult(3, "[" + DateTime.Now + "] 目标路径 <label>" + HtmlText(_URLPath) + "</label> 不能为文件夹 <label>" + HtmlText(_FolderInfo["Name"]) + "</label> 自己");
+						return new CResult(3, "[" + DateTime.Now + "] 目标路径 <label>" + HtmlText(_URLPath) + "</label> 不能为文件夹 <label>" + HtmlText(_FolderInfo["Name"]) + "</label> 自己或其子文件夹");
 					}
 
 					if ( _PathPopem.GetInt("PopemCreate") > 0 )
@@ -1029,6 +1043,11 @@ namespace TeldeRen.Public
 				
 				if ( _FileInfo.GetInt("FileId") > 0 )
 				{
+					if ( ResourcePopem(FileId, 3, Items, Provider).GetInt("PopemEdit") <= 0 )
+					{
+						return new CResult(5, "[" + DateTime.Now + "] 没有图片 <label>" + HtmlText(_FileInfo.GetString("Name")) + "</label> 的旋转权限");
+					}
+
 					string _ImageType = "{JPEG}{JPG}{GIF}{PNG}{BMP}{TIFF}{TIF}{EMF}{WMF}";						//图片类型常量
 					string _CurrentType = _FileInfo.GetString("Extension").ToUpper();							//当前类型
 					
@@ -1060,10 +1079,13 @@ namespace TeldeRen.Public
 								CFile.FileDelete(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\pre_" + _GuidFile + "jpg.pre");
 							}
 							
-							//删除原始文件
-							CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("FileName")));
-							CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("Preview")));
-							CFile.FileDelete(CFile.GetPhysicalPath(Items.GetString("_Physical"), _FileInfo.GetString("Thumb")));
+							//删除原始文件，同一存储设备上的复制文件仍在使用时保留
+							if ( !ExistsFileName(_FileInfo.GetInt("StorageId"), _FileInfo.GetString("FileName"), Provider) )
+							{
+								CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("FileName")));
+								CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("Preview")));
+								CFile.FileDelete(CFile.GetPhysicalPath(Items.GetString("_Physical"), _FileInfo.GetString("Thumb")));
+							}
 							
 							System.IO.FileInfo fi = new System.IO.FileInfo(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower());
 							
@@ -1121,6 +1143,11 @@ namespace TeldeRen.Public
 				
 				if ( _FileInfo.GetInt("FileId") > 0 )
 				{
+					if ( ResourcePopem(FileId, 3, Items, Provider).GetInt("PopemEdit") <= 0 )
+					{
+						return new CResult(5, "[" + DateTime.Now + "] 没有图片 <label>" + HtmlText(_FileInfo.GetString("Name")) + "</label> 的旋转权限");
+					}
+
 					string _ImageType = "{JPEG}{JPG}{GIF}{PNG}{BMP}{TIFF}{TIF}{EMF}{WMF}";						//图片类型常量
 					string _CurrentType = _FileInfo.GetString("Extension").ToUpper();							//当前类型
 					
@@ -1153,10 +1180,13 @@ namespace TeldeRen.Public
 								CFile.FileDelete(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\pre_" + _GuidFile + "jpg.pre");
 							}
 							
-							//删除原始文件
-							CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("FileName")));
-							CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("Preview")));
-							CFile.FileDelete(CFile.GetPhysicalPath(Items.GetString("_Physical"), _FileInfo.GetString("Thumb")));
+							//删除原始文件，同一存储设备上的复制文件仍在使用时保留
+							if ( !ExistsFileName(_FileInfo.GetInt("StorageId"), _FileInfo.GetString("FileName"), Provider) )
+							{
+								CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("FileName")));
+								CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), _FileInfo.GetString("Preview")));
+								CFile.FileDelete(CFile.GetPhysicalPath(Items.GetString("_Physical"), _FileInfo.GetString("Thumb")));
+							}
 							
 							System.IO.FileInfo fi = new System.IO.FileInfo(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower());
 							

@@ -72,12 +72,12 @@ namespace TeldeRen.Public
                         return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                     case 2: //声音
                         if (Common.APP_ACCREDIT.Sound)
-                            return @"<embed width=""480"" height=""120"" src=""" + Current.Virtual + @"Attach/SWFPlayer/SWFPlayer.swf"" wmode=""opaque"" FlashVars=""vcastr_file=" + Current.Virtual + @"Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + @"&vcastr_title=" + FileInfo.GetString("Name") + @""" menu=""false"" quality=""high"" type=""application/x-shockwave-flash"" pluginspage=""http://www.macromedia.com/go/getflashplayer""></embed>";
+                            return @"<embed width=""480"" height=""120"" src=""" + Current.Virtual + @"Attach/SWFPlayer/SWFPlayer.swf"" wmode=""opaque"" FlashVars=""vcastr_file=" + Current.Virtual + @"Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + @"&vcastr_title=" + HttpUtility.UrlEncode(FileInfo.GetString("Name")) + @""" menu=""false"" quality=""high"" type=""application/x-shockwave-flash"" pluginspage=""http://www.macromedia.com/go/getflashplayer""></embed>";
                         return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
                     case 3: //视频
                         if (Common.APP_ACCREDIT.Video)
                             if (FileInfo.GetString("Preview").EndsWith(".flv"))
-                                return @"<embed width=""480"" height=""360"" src=""" + Current.Virtual + @"Attach/SWFPlayer/SWFPlayer.swf"" wmode=""opaque"" FlashVars=""vcastr_file=" + Current.Virtual + @"Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + @"&vcastr_title=" + FileInfo.GetString("Name") + @""" menu=""false"" quality=""high"" type=""application/x-shockwave-flash"" pluginspage=""http://www.macromedia.com/go/getflashplayer""></embed>";
+                                return @"<embed width=""480"" height=""360"" src=""" + Current.Virtual + @"Attach/SWFPlayer/SWFPlayer.swf"" wmode=""opaque"" FlashVars=""vcastr_file=" + Current.Virtual + @"Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + @"&vcastr_title=" + HttpUtility.UrlEncode(FileInfo.GetString("Name")) + @""" menu=""false"" quality=""high"" type=""application/x-shockwave-flash"" pluginspage=""http://www.macromedia.com/go/getflashplayer""></embed>";
                             else
                                 return "<img src=\"" + Current.Virtual + "Main/Broswer/Preview.ashx?FileId=" + FileInfo.GetInt("FileId") + "\">";
                         return "<img src=\"" + Current.Virtual + "Main/Images/preview_unabled.jpg\">";
@@ -778,7 +778,7 @@ namespace TeldeRen.Public
                                     String[] Thumbs = new String[4];
                                     for (Int32 i = 1; i < 5; i++)
                                     {
-                                        CFileInfo.FFMpegImage(FileName, Current.PhysicalPath + @"Attach\ffMpeg\ffMpeg.exe", videoPosition * i, FilePath + "pre_" + GuidFileName + "jpg." + i, out ffmpegInfo);
+                                        CFileInfo.FFMpegImage(FileName, Current.PhysicalPath + @"Attach\ffMpeg\ffMpeg.exe", videoPosition * i * 2 / 5, FilePath + "pre_" + GuidFileName + "jpg." + i, out ffmpegInfo);
                                         Thumbs[i - 1] = FilePath + "pre_" + GuidFileName + "jpg." + i;
                                     }
                                     CImage.MontageImage(Thumbs, 280, 280, 2, 3, "#FFFFFF", "#FFFFFF",FilePath + "pre_" + GuidFileName + "jpg");
@@ -940,6 +940,7 @@ namespace TeldeRen.Public
         /// <returns>是否成功</returns>
         private static Boolean SetAttribute(Int32 FileId, CHash Attributes)
         {
+            Boolean Saved = true;
             foreach (String key in Attributes.Keys)
             {
                 CHash Attribute;
@@ -988,7 +989,7 @@ namespace TeldeRen.Public
                                 ShortSql.Update("DR_FILE_ATTRIBUTE", Forms, true, "AttributeId=" + Attribute.GetInt("AttributeId"), "FileId=" + FileId);
                             }
                             catch
-                            { }
+                            { Saved = false; }
                         }
                         else
                         {   //添加
@@ -1005,12 +1006,12 @@ namespace TeldeRen.Public
                                 ShortSql.Insert("DR_FILE_ATTRIBUTE", Forms);
                             }
                             catch
-                            { }
+                            { Saved = false; }
                         }
                     }
                 }
             }
-            return true;
+            return Saved;
         }
         #endregion
         
