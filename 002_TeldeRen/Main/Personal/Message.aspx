@@ -24,7 +24,6 @@
         if (Current.Querys.GetInt("MessageId") > 0)
         {
             Reading = TeldeRen.Personal.Message.Read(Current.Querys.GetInt("MessageId"));
-            if (Reading.GetInt("RecvId") != UserId) Reading = new CHash();
             BindResources(Reading.GetString("Resources"), Resources);
         }
         if (Sending != string.Empty) BindResources(Sending, Attached);
