@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Installs what the site and its tests need (Debian packages), starts PostgreSQL, creates the database
-# role and builds 001, 002 and the Chukeh stand-in. Sourced by test.sh and start.sh.
+# role and builds TeldeRen_Library, TeldeRen and the Chukeh stand-in. Sourced by test.sh and start.sh.
 set -euo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 export MONO_IOMAP=all
@@ -24,10 +24,10 @@ create_database() {
     if ! psql -h 127.0.0.1 -U telderen -d postgres -qtAc "SELECT 1 FROM pg_database WHERE datname='$1'" | grep -q 1; then
         for script in DataBaseCreate DataBaseTable DataBaseInit; do
             db="$1"; [ "$script" = DataBaseCreate ] && db=postgres
-            sed -e '/^[Gg][Oo]\s*$/d' -e "s/\\\$DataBaseName\\\$/$1/g" "$ROOT/002_TeldeRen/Data/$script.txt" \
+            sed -e '/^[Gg][Oo]\s*$/d' -e "s/\\\$DataBaseName\\\$/$1/g" "$ROOT/TeldeRen/Data/$script.txt" \
                 | psql -h 127.0.0.1 -U telderen -d "$db" -q -v ON_ERROR_STOP=1 >/dev/null
         done
     fi
 }
 
-(cd "$ROOT" && dotnet build 001_TeldeRenLibrary/TeldeRen_Library.csproj -nologo -v q && dotnet build 002_TeldeRen/TeldeRen.csproj -nologo -v q) >/dev/null
+(cd "$ROOT" && dotnet build TeldeRen_Library/TeldeRen_Library.csproj -nologo -v q && dotnet build TeldeRen/TeldeRen.csproj -nologo -v q) >/dev/null

@@ -16,7 +16,7 @@ source "$ROOT/prepare.sh"
 create_database TeldeRen
 stop
 mkdir -p "$RUN/nginx"
-SITE="$ROOT/002_TeldeRen"
+SITE="$ROOT/TeldeRen"
 sed -e "s|@PORT@|$PORT|; s|@FASTCGI@|$FASTCGI|; s|@SITE@|$SITE|; s|@RUN@|$RUN|g" "$ROOT/nginx.conf" > "$RUN/nginx.conf"
 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$FASTCGI > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"

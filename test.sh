@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Installs what it needs, builds 001, 002 and the Chukeh stand-in, builds the test database and runs the tests.
+# Installs what it needs, builds TeldeRen_Library, TeldeRen and the Chukeh stand-in, builds the test database and runs the tests.
 set -euo pipefail
 source "$(cd "$(dirname "$0")" && pwd)/prepare.sh"
 cd "$ROOT"

@@ -14,7 +14,7 @@ namespace TeldeRen.Tests
     /// <summary>Points the running site's App.Config at the test database (and mail at Smtp), and puts it back after.</summary>
     public class SiteSettings : IDisposable
     {
-        public static readonly string SiteRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "002_TeldeRen"));
+        public static readonly string SiteRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "TeldeRen"));
         readonly string Config = Path.Combine(SiteRoot, "Data", "Config", "App.Config");
         readonly string Saved;
 
