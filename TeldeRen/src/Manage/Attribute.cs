@@ -303,7 +303,7 @@ namespace TeldeRen.Manage {
 			_Log.Add("ObjectName",Name);
 			// ObjectType 2 marks these entries as attribute logs. Text keeps its {0}/{1}
 			// placeholders unfilled here.
-			_Log.Add("ObjectType",2);
+			_Log.Add("ObjectType",(int)Log.ObjectType.Attribute);
 			_Log.Add("Text",Text);
 			if(ShortSql.Insert("DS_LOG", _Log) > 0)
 				return new CResult(0, "插入新日志成功");

@@ -50,7 +50,7 @@ namespace TeldeRen.Manage
             catch { }
 
             return "Http://www.telderen.example/Instance/Handler.asp?Version="
-                + 2010500100 + "&Name="
+                + Common.NUMBER + "&Name="
                 + Common.APP_NAME
                 + "&TheId=" + strMAC.Replace(":", "0")
                 + "&VerityId=" + Common.APP_SERIALID

@@ -334,7 +334,7 @@ namespace TeldeRen.Manage
             Forms.Add("ObjectId", Id);
             Forms.Add("ObjectName", Name);
             // A fixed object type marks these entries as coming from this class.
-            Forms.Add("ObjectType", 4);
+            Forms.Add("ObjectType", (int)Log.ObjectType.Extand);
             // Text is stored as a template, with {0} for the administrator and {1} for the field
             // name. It is not formatted here.
             Forms.Add("Text", Text);

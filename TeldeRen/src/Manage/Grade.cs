@@ -187,7 +187,7 @@ namespace TeldeRen.Manage
             forms.Add("OwnerIP", hash.GetString("IP"));
             forms.Add("ObjectId", Id);
             forms.Add("ObjectName", Name);
-            forms.Add("ObjectType", 6);
+            forms.Add("ObjectType", (int)Log.ObjectType.Grade);
             forms.Add("Text", Text);
 
             if (ShortSql.Insert("DS_LOG", forms) > 0)

@@ -97,7 +97,7 @@ namespace TeldeRen.Manage
             forms.Add("OwnerIP", hash.GetString("IP"));
             forms.Add("ObjectId", Id);
             forms.Add("ObjectName", Name);
-            forms.Add("ObjectType", 8);
+            forms.Add("ObjectType", (int)Log.ObjectType.Manager);
             forms.Add("Text", Text);
 
             if (ShortSql.Insert("DS_LOG", forms) > 0)

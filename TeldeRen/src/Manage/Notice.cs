@@ -188,9 +188,7 @@ namespace TeldeRen.Manage
             record.Add("OwnerIP", ticket.GetString("IP"));
             record.Add("ObjectId", Id);
             record.Add("ObjectName", Name);
-            // 14 is the log object type for notices, passed as a bare number instead of a
-            // Log.ObjectType value.
-            record.Add("ObjectType", 14);
+            record.Add("ObjectType", (int)Log.ObjectType.Notice);
             record.Add("Text", Text);
             if (ShortSql.Insert("DS_LOG", record) > 0)
             {

@@ -223,7 +223,7 @@ namespace TeldeRen.Manage {
 			Forms.Add("OwnerIP",Ticket.GetString("IP"));
 			Forms.Add("ObjectId",Id);
 			Forms.Add("ObjectName",Name);
-			Forms.Add("ObjectType",10);
+			Forms.Add("ObjectType",(int)Log.ObjectType.Storage);
 			Forms.Add("Text",Text);
 			if (ShortSql.Insert("DS_LOG",Forms) > 0) {
 				return new CResult(0,"插入新日志成功");

@@ -197,7 +197,7 @@ namespace TeldeRen.Public
                                 Log.Add("OwnerIP", Current.UserAddress);
                                 Log.Add("ObjectId", fileid);
                                 Log.Add("ObjectName", Path.GetFileName(PostedFile.FileName));
-                                Log.Add("ObjectType", 12);
+                                Log.Add("ObjectType", (int)TeldeRen.Manage.Log.ObjectType.File);
                                 Log.Add("Text", "用户[{0}]上传新文件[{1}]");
                                 ShortSql.Insert("DS_LOG", Log);
                                 HttpContext.Current.Response.Write("0");
@@ -346,7 +346,7 @@ namespace TeldeRen.Public
                                                 Log.Add("OwnerIP", Current.UserAddress);
                                                 Log.Add("ObjectId", fileid);
                                                 Log.Add("ObjectName", Path.GetFileName(PostedFile.FileName));
-                                                Log.Add("ObjectType", 12);
+                                                Log.Add("ObjectType", (int)TeldeRen.Manage.Log.ObjectType.File);
                                                 Log.Add("Text", "用户[{0}]上传新文件[{1}]");
                                                 ShortSql.Insert("DS_LOG", Log);
                                                 HttpContext.Current.Response.Write("0");
@@ -473,7 +473,7 @@ namespace TeldeRen.Public
                     Log.Add("OwnerIP", Current.UserAddress);
                     Log.Add("ObjectId", afolderid);
                     Log.Add("ObjectName", name);
-                    Log.Add("ObjectType", 11);
+                    Log.Add("ObjectType", (int)TeldeRen.Manage.Log.ObjectType.Folder);
                     Log.Add("Text", "用户[{0}]新建文件夹[{1}]");
                     ShortSql.Insert("DS_LOG", Log);
 					HttpContext.Current.Response.Write(afolderid.ToString());

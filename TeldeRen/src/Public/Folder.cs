@@ -154,7 +154,7 @@ namespace TeldeRen.Public
 			Form.Add("OwnerIP",Ticket.GetString("IP"));
 			Form.Add("ObjectId",Id);
 			Form.Add("ObjectName",Name);
-			Form.Add("ObjectType",11);
+			Form.Add("ObjectType",(int)Log.ObjectType.Folder);
 			Form.Add("Text",Text);
 			if(ShortSql.Insert("DS_LOG",Form)>0)
 				return new CResult(0,"插入新日志成功");

@@ -61,7 +61,7 @@ namespace TeldeRen.Public
 			CHash Ticket=Common.GetTicket(true);
 			AppendLog(Ticket.GetInt("UserId"),Ticket.GetString("Nick"),"用户[{1}]登出系统");
 			Current.SessionClear();
-			Current.Cookie("TeldeRen_TICKET",null,DateTime.Now.AddHours(1));
+			Current.Cookie(Common.TICKETSESSION,null,DateTime.Now.AddHours(1));
 			return new CResult(0,"用户登出成功");
 		}
 		#endregion
@@ -193,7 +193,7 @@ namespace TeldeRen.Public
 			Form.Add("OwnerIP",Ticket.GetString("IP"));
 			Form.Add("ObjectId",Id);
 			Form.Add("ObjectName",Username);
-			Form.Add("ObjectType",9);
+			Form.Add("ObjectType",(int)Log.ObjectType.User);
 			Form.Add("Text",Text);
 			if(ShortSql.Insert("DS_LOG",Form)>0)
 				return new CResult(0,"插入新日志成功");

@@ -474,7 +474,7 @@ namespace TeldeRen.Public
 						
 			((Hashtable)_ContextHash)["__ConnectionString"] = Common.APP_XMLREADER(_ContextHash.GetString("_Physical"), "connectionSettings", "ConnectionString");
 			
-			_ContextHash.UniteWith( Common.GetTicket(Thread.Sessions["TeldeRen_TICKET"]) );
+			_ContextHash.UniteWith( Common.GetTicket(Thread.Sessions[Common.TICKETSESSION]) );
 			
 			InitState(new CResult(0, "[" + DateTime.Now + "] 开始资源删除操作"), Thread);
 			
@@ -507,7 +507,7 @@ namespace TeldeRen.Public
 						
 			((Hashtable)_ContextHash)["__ConnectionString"] =  Common.APP_XMLREADER(_ContextHash.GetString("_Physical"), "connectionSettings", "ConnectionString");
 			
-			_ContextHash.UniteWith( Common.GetTicket(Thread.Sessions["TeldeRen_TICKET"]) );			
+			_ContextHash.UniteWith( Common.GetTicket(Thread.Sessions[Common.TICKETSESSION]) );			
 		
 			InitState(new CResult(0, "[" + DateTime.Now + "] 开始资源移动操作"), Thread);
 			
@@ -539,7 +539,7 @@ namespace TeldeRen.Public
 						
 			((Hashtable)_ContextHash)["__ConnectionString"] =  Common.APP_XMLREADER(_ContextHash.GetString("_Physical"), "connectionSettings", "ConnectionString");
 			
-			_ContextHash.UniteWith( Common.GetTicket(Thread.Sessions["TeldeRen_TICKET"]) );
+			_ContextHash.UniteWith( Common.GetTicket(Thread.Sessions[Common.TICKETSESSION]) );
 			
 			InitState(new CResult(0, "[" + DateTime.Now + "] 开始资源复制操作"), Thread);
 			
@@ -577,7 +577,7 @@ namespace TeldeRen.Public
 						
 			((Hashtable)_ContextHash)["__ConnectionString"] = Common.APP_XMLREADER( _ContextHash.GetString("_Physical"), "connectionSettings", "ConnectionString");
 			
-			_ContextHash.UniteWith(Common.GetTicket(Thread.Sessions["TeldeRen_TICKET"]));
+			_ContextHash.UniteWith(Common.GetTicket(Thread.Sessions[Common.TICKETSESSION]));
 			
 			bool _WmMode = Base.ToBool(Common.APP_XMLREADER( _ContextHash.GetString("_Physical"), "imageSettings", "WatermarkMode"));
 			string _WmString = Common.APP_XMLREADER(_ContextHash.GetString("_Physical"), "imageSettings", "WatermarkImage");

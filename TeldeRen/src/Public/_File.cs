@@ -1032,7 +1032,7 @@ namespace TeldeRen.Public
             Forms.Add("OwnerIP", Ticket.GetString("IP"));
             Forms.Add("ObjectId", Id);
             Forms.Add("ObjectName", Name);
-            Forms.Add("ObjectType", 12);
+            Forms.Add("ObjectType", (int)TeldeRen.Manage.Log.ObjectType.File);
             Forms.Add("Text", Text);
             if (ShortSql.Insert("DS_LOG", Forms) > 0)
                 return new CResult(0, "插入新日志成功");
