@@ -70,9 +70,9 @@ namespace TeldeRen
         }
         public static DataSet Fill(String TableName, String FieldName, Boolean IsAnd, params String[] ParameterStrings)
         {
-            DataSet Dates = new DataSet();
-            CShortcut.FillDataSet(Common.APP_CONNECTIONSTRING, CShortcut.ProviderType.Sql, TableName, out Dates, FieldName, IsAnd, ParameterStrings);
-            return Dates;
+            DataSet DataSet = new DataSet();
+            CShortcut.FillDataSet(Common.APP_CONNECTIONSTRING, CShortcut.ProviderType.Sql, TableName, out DataSet, FieldName, IsAnd, ParameterStrings);
+            return DataSet;
         }
 		public static CTable List(String QueryString)
 		{

@@ -104,7 +104,7 @@ namespace TeldeRen.Manage {
 		/// <returns>处理结果</returns>
 		public static CResult Add(CHash Forms) {
 			if (Current.VerityId(Forms.GetString("VerityId"),60)) {
-				Int32 Default = 0;
+				Int32 Count = 0;
 				Int32 GroupId = Forms.GetInt("GroupId");
 				String Query = String.Empty;
 				String[] Tags = Chukeh.Base.GetStrings(Forms.GetString("Tags"));
@@ -121,7 +121,7 @@ namespace TeldeRen.Manage {
 							Insert.Add("GroupId",GroupId);
 							Insert.Add("GroupPath",GroupInfo.GetString("Path"));
 							if (ShortSql.Insert("DR_TAG",Insert) > 0) {
-								Default++;
+								Count++;
 								AppendLog(GetId(0,Tags[i].Trim()),Tags[i],"管理员[{0}]添加了新标签[{1}]");
 								Query += "{0}添加新标签[" + Tags[i] + "]成功{2}";
 							} else {
@@ -130,9 +130,9 @@ namespace TeldeRen.Manage {
 						}
 					}
 				}
-				if (Default > 0) {
+				if (Count > 0) {
 					ShortSql.Query("EXEC ET_GROUP_RESTAT");
-					return new CResult(0,Default+" 个新标签添加成功"+Query);
+					return new CResult(0,Count+" 个新标签添加成功"+Query);
 				} else {
 					return new CResult(1,"{1}没有新标签添加成功{2}");
 				}
@@ -188,18 +188,18 @@ namespace TeldeRen.Manage {
 		/// <returns>处理结果</returns>
 		public static CResult Delete(CHash Forms) {
 			if (Current.VerityId(Forms.GetString("VerityId"),60)) {
-				Int32 Default = 0;
+				Int32 Count = 0;
 				String Query = String.Empty;
 				String[] Tags = Chukeh.Base.GetStrings(Forms.GetString("Tag"));
 				for (Int32 i=0;i<Tags.Length;i++) {
 					CHash Tag = Detail(Base.ToInt(Tags[i]));
 					if (ShortSql.Delete("DR_TAG",true,"TagId="+Tag.GetInt("TagId")) > 0) {
-						Default ++;
+						Count ++;
 						ShortSql.Query("EXEC ET_TAG_DELETE "+Tag.GetInt("TagId"));
 						Query += String.IsNullOrEmpty(Query) ? (Tag.GetString("Name")) : ("," + Tag.GetString("Name"));
 					}
 				}
-				if (Default > 0) {
+				if (Count > 0) {
 					ShortSql.Query("EXEC ET_GROUP_RESTAT");
 					AppendLog(0,Query,"管理员[{0}]删除标签[{1}]");
 					return new CResult(0,"删除标签["+Query+"]成功");
@@ -219,17 +219,17 @@ namespace TeldeRen.Manage {
 			if (Current.VerityId(Forms.GetString("VerityId"),60)) {
 				CHash GroupInfo = Group.Detail(Forms.GetInt("TargetGroupId"));
 				if (GroupInfo.GetInt("GroupId") > 0) {
-					Int32 Default = 0;
+					Int32 Count = 0;
 					String Query = String.Empty;
 					String[] Tags = Chukeh.Base.GetStrings(Forms.GetString("Tag"));
 					for (Int32 i=0;i<Tags.Length;i++) {
 						CHash Tag = Detail(Base.ToInt(Tags[i]));
 						if (ShortSql.Update("DR_TAG","GroupId="+Forms.GetInt("TargetGroupId")+",GroupPath='"+SqlText(GroupInfo.GetString("Path"))+"'",true,"TagId="+Tag.GetInt("TagId")) > 0) {
-							Default ++;
+							Count ++;
 							Query += String.IsNullOrEmpty(Query) ? (Tag.GetString("Name")) : ("," + Tag.GetString("Name"));
 						}
 					}
-					if (Default > 0) {
+					if (Count > 0) {
 						ShortSql.Query("EXEC ET_GROUP_RESTAT");
 						AppendLog(0,Query,"管理员[{0}]转移标签[{1}]至目标标签分组["+GroupInfo.GetString("Name")+"]");
 						return new CResult(0,"移动标签["+Query+"]至目标分组成功");
@@ -250,17 +250,17 @@ namespace TeldeRen.Manage {
 		/// <returns>处理结果</returns>
 		public static CResult Vouch(CHash Forms) {
 			if (Current.VerityId(Forms.GetString("VerityId"),60)) {
-				Int32 Default = 0;
+				Int32 Count = 0;
 				String Query = String.Empty;
 				String[] Tags = Chukeh.Base.GetStrings(Forms.GetString("Tag"));
 				for (Int32 i=0;i<Tags.Length;i++) {
 					CHash Tag = Detail(Base.ToInt(Tags[i]));
 					if (ShortSql.Update("DR_TAG","Vouch="+Forms.GetInt("TargetVouch"),true,"TagId="+Tag.GetInt("TagId")) > 0) {
-						Default ++;
+						Count ++;
 						Query += String.IsNullOrEmpty(Query) ? (Tag.GetString("Name")) : ("," + Tag.GetString("Name"));
 					}
 				}
-				if (Default > 0) {
+				if (Count > 0) {
 					ShortSql.Query("EXEC ET_GROUP_RESTAT");
 					AppendLog(0,Query,"管理员[{0}]推荐标签[{1}]");
 					return new CResult(0,"推荐标签["+Query+"]成功");

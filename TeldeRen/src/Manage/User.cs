@@ -142,7 +142,7 @@ namespace TeldeRen.Manage
                 int UserCount = Chukeh.Base.ToInt(ShortSql.Scalar("DU_USER", "Count(*)", true, "UserId>0"));
 
                 string message = string.Empty;
-                string Username = DES.Encrypt(Forms.GetString("Password").ToString(), null);
+                string Password = DES.Encrypt(Forms.GetString("Password"), null);
                 string[] Names = Chukeh.Base.GetStrings(Forms.GetString("Username"));
                 CHash Grade = TeldeRen.Manage.Grade.Detail(GradeId);
                 for (int i = 0; i < Names.Length; i++)
@@ -163,7 +163,7 @@ namespace TeldeRen.Manage
 
                         CHash Forms2 = new CHash();
                         Forms2.Add("Username", Names[i].Trim());
-                        Forms2.Add("Password", Username);
+                        Forms2.Add("Password", Password);
                         Forms2.Add("Nick", Names[i]);
                         Forms2.Add("GradeId", GradeId);
                         Forms2.Add("GradePath", Grade.GetString("Path"));

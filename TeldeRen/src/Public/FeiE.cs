@@ -231,25 +231,25 @@ namespace TeldeRen.Public
                             HttpContext.Current.Response.Write("12");
                             return;
                         }
-                        long UserUsed;
+                        long UserCapacity;
                         if (User.GetInt("Manage") == 2 || User.GetInt("UserId") <= 0)
                         {
-                            UserUsed = Storage.GetLong("Capacity");
+                            UserCapacity = Storage.GetLong("Capacity");
                         }
                         else
                         {
-                            UserUsed = User.GetLong("Capacity");
+                            UserCapacity = User.GetLong("Capacity");
                         }
-                        long UserSize = User.GetLong("Used");
-                        long StorageUsed = Storage.GetLong("Capacity");
-                        long StorageSize = Storage.GetLong("Used");
+                        long UserUsed = User.GetLong("Used");
+                        long StorageCapacity = Storage.GetLong("Capacity");
+                        long StorageUsed = Storage.GetLong("Used");
                         long SourceSize = Math.Max(size, PostedFile.InputStream.Length);
-                        if (StorageSize + SourceSize > StorageUsed)
+                        if (StorageUsed + SourceSize > StorageCapacity)
                         {
                             HttpContext.Current.Response.Write("13");
                             return;
                         }
-                        if (UserSize + SourceSize > UserUsed)
+                        if (UserUsed + SourceSize > UserCapacity)
                         {
                             HttpContext.Current.Response.Write("14");
                             return;

@@ -111,12 +111,12 @@ namespace TeldeRen.Public
 				return false;
 			}
 			
-			CHash _StorageManager = StorageDetail(FileInfo.GetInt("StorageId"), Provider);
+			CHash _StorageInfo = StorageDetail(FileInfo.GetInt("StorageId"), Provider);
 			
 			if ( !ExistsFileName( FileInfo.GetInt("StorageId"), FileInfo.GetString("FileName"), Provider) )
 			{
-				CFile.FileDelete(CFile.GetPhysicalPath(_StorageManager.GetString("Path"), FileInfo.GetString("FileName")));
-				CFile.FileDelete(CFile.GetPhysicalPath(_StorageManager.GetString("Path"), FileInfo.GetString("Preview")));
+				CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), FileInfo.GetString("FileName")));
+				CFile.FileDelete(CFile.GetPhysicalPath(_StorageInfo.GetString("Path"), FileInfo.GetString("Preview")));
 				CFile.FileDelete(CFile.GetPhysicalPath(Items.GetString("_Physical"), FileInfo.GetString("Thumb")));
 			}
 			
@@ -261,15 +261,15 @@ namespace TeldeRen.Public
 				_OwnerPath = "";
 			}
 			
-			CHash _FileNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
-			if ( _FileNewInfo.GetInt("FolderId") <= 0 )
+			CHash _FolderNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
+			if ( _FolderNewInfo.GetInt("FolderId") <= 0 )
 			{
 				Provider.RunText("Insert Into DR_FOLDER (StorageId,ParentId,Name,Remark,OwnerId,OwnerName,OwnerPath,OwnerIP,Path,Summary) " +
 					"Select " + StorageId + "," + ParentId + ",Name,Remark," + Items.GetInt("UserId") + ",'" + SqlText(_OwnerName) + "','" + SqlText(_OwnerPath) + "','" + SqlText(Items.GetString("IP")) + "','" + SqlText(Path) + "',Summary From DR_FOLDER Where FolderId=" + FolderInfo.GetInt("FolderId"), out int _Count);
 				
-				_FileNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
+				_FolderNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
 				
-				Provider.RunText("EXEC ET_POPEM_INIT " + Items.GetInt("UserId") + "," + _FileNewInfo.GetInt("FolderId") + ",2," + StorageId + "," + ParentId);
+				Provider.RunText("EXEC ET_POPEM_INIT " + Items.GetInt("UserId") + "," + _FolderNewInfo.GetInt("FolderId") + ",2," + StorageId + "," + ParentId);
 				return true;
 			}
 			else
@@ -305,15 +305,15 @@ namespace TeldeRen.Public
 				_OwnerPath = "";
 			}
 			
-			CHash _FileNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
-			if ( _FileNewInfo.GetInt("FolderId") <= 0 )
+			CHash _FolderNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
+			if ( _FolderNewInfo.GetInt("FolderId") <= 0 )
 			{
 				Provider.RunText("Insert Into DR_FOLDER (StorageId,ParentId,Name,Remark,OwnerId,OwnerName,OwnerPath,OwnerIP,Path,Summary) " +
 					"Select " + StorageId + "," + ParentId + ",Name,Remark," + Items.GetInt("UserId") + ",'" + SqlText(_OwnerName) + "','" + SqlText(_OwnerPath) + "','" + SqlText(Items.GetString("IP")) + "','" + SqlText(Path) + "',Summary From DR_FOLDER Where FolderId=" + FolderInfo.GetInt("FolderId"), out int _Count);
 				
-				_FileNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
+				_FolderNewInfo = FolderDetail(StorageId, ParentId, FolderInfo.GetString("Name"), Provider);
 				
-				Provider.RunText("EXEC ET_POPEM_INIT " + Items.GetInt("UserId") + "," + _FileNewInfo.GetInt("FolderId") + ",2," + StorageId + "," + ParentId);
+				Provider.RunText("EXEC ET_POPEM_INIT " + Items.GetInt("UserId") + "," + _FolderNewInfo.GetInt("FolderId") + ",2," + StorageId + "," + ParentId);
 				return true;
 			}
 			else
@@ -822,15 +822,15 @@ namespace TeldeRen.Public
 					{
 						if ( FolderMoveTo(StorageId, ParentId, _URLPath, Items, _FolderInfo, Provider) )
 						{
-							CHash _FileNewInfo = FolderDetail(StorageId, ParentId, _FolderInfo.GetString("Name"), Provider);
+							CHash _FolderNewInfo = FolderDetail(StorageId, ParentId, _FolderInfo.GetString("Name"), Provider);
 							CTable _ResourceList = ResourceList(_FolderInfo.GetInt("FolderId"), Provider);
 		
 							for (int i=0; i<_ResourceList.Count; i++)
 							{
 								if ( _ResourceList[i].GetInt("ResourceType") == 2 )
-									SetState(FolderMoveTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FileNewInfo.GetInt("FolderId"), Thread, Items), Thread);
+									SetState(FolderMoveTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FolderNewInfo.GetInt("FolderId"), Thread, Items), Thread);
 								else
-									SetState(FileMoveTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FileNewInfo.GetInt("FolderId"), Thread, Items), Thread);
+									SetState(FileMoveTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FolderNewInfo.GetInt("FolderId"), Thread, Items), Thread);
 							}
 							
 							if ( !ExistsChild(_FolderInfo.GetInt("FolderId"), Provider) )
@@ -838,7 +838,7 @@ namespace TeldeRen.Public
 								FolderDelete(Items, _FolderInfo, Provider);
 							}
 			
-							AppendLog(Items, _FileNewInfo.GetInt("FolderId"), _FileNewInfo.GetString("Name"), Log.ObjectType.Folder, "用户[{0}]移动文件夹[{1}]到[" + _URLPath + "]", Provider);
+							AppendLog(Items, _FolderNewInfo.GetInt("FolderId"), _FolderNewInfo.GetString("Name"), Log.ObjectType.Folder, "用户[{0}]移动文件夹[{1}]到[" + _URLPath + "]", Provider);
 							return new CResult(0, "[" + DateTime.Now + "] 移动文件夹 <label>" + HtmlText(_FolderInfo["Name"]) + "</label> 到 <label>" + HtmlText(_URLPath) + "</label> 成功");
 						}
 						else
@@ -1001,17 +1001,17 @@ namespace TeldeRen.Public
 					{
 						if ( FolderCopyTo(StorageId, ParentId, _URLPath, Items, _FolderInfo, Provider) )
 						{
-							CHash _FileNewInfo = FolderDetail(StorageId, ParentId, _FolderInfo.GetString("Name"), Provider);
+							CHash _FolderNewInfo = FolderDetail(StorageId, ParentId, _FolderInfo.GetString("Name"), Provider);
 							CTable _ResourceList = ResourceList(_FolderInfo.GetInt("FolderId"), Provider);
 		
 							for (int i=0; i<_ResourceList.Count; i++)
 							{
 								if ( _ResourceList[i].GetInt("ResourceType") == 2 )
-									SetState(FolderCopyTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FileNewInfo.GetInt("FolderId"), Thread, Items), Thread);
+									SetState(FolderCopyTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FolderNewInfo.GetInt("FolderId"), Thread, Items), Thread);
 								else
-									SetState(FileCopyTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FileNewInfo.GetInt("FolderId"), Thread, Items), Thread);
+									SetState(FileCopyTo(_ResourceList[i].GetInt("ResourceId"), StorageId, _FolderNewInfo.GetInt("FolderId"), Thread, Items), Thread);
 							}
-							AppendLog(Items, _FileNewInfo.GetInt("FolderId"), _FileNewInfo.GetString("Name"), Log.ObjectType.Folder, "用户[{0}]复制文件夹[{1}]到[" + _URLPath + "]", Provider);
+							AppendLog(Items, _FolderNewInfo.GetInt("FolderId"), _FolderNewInfo.GetString("Name"), Log.ObjectType.Folder, "用户[{0}]复制文件夹[{1}]到[" + _URLPath + "]", Provider);
 							return new CResult(0, "[" + DateTime.Now + "] 复制文件夹 <label>" + HtmlText(_FolderInfo["Name"]) + "</label> 到 <label>" + HtmlText(_URLPath) + "</label> 成功");
 
 						}
