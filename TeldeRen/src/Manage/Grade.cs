@@ -23,11 +23,9 @@ namespace TeldeRen.Manage
 
             if ((hash = Detail(ParentId)).GetInt("GradeId") > 0)
             {
-                fieldList = "*, (Path + Name) As FullName";
                 return ShortSql.List("DS_GRADE", fieldList, false, new string[] { "GradeId=" + ParentId, "Path Like '" + EscapeLike(hash.GetString("FullName")) + ">%' Escape '\\'", "FullName Asc" });
             }
 
-            fieldList = "*, (Path + Name) As FullName";
             return ShortSql.List("DS_GRADE", fieldList, true, new string[] { "GradeId>0", "FullName Asc" });
         }
 

@@ -22,11 +22,9 @@ namespace TeldeRen.Manage
 
             if ((hash = Detail(ParentId)).GetInt("GroupId") > 0)
             {
-                fieldList = "*, (Path + Name) As FullName";
                 return ShortSql.List("DS_GROUP", fieldList, false, new string[] { "GroupId=" + ParentId, "Path Like '" + EscapeLike(hash.GetString("FullName")) + ">%' Escape '\\'", "FullName Asc" });
             }
 
-            fieldList = "*, (Path + Name) As FullName";
             return ShortSql.List("DS_GROUP", fieldList, true, new string[] { "GroupId>0", "FullName Asc" });
         }
 

@@ -73,11 +73,11 @@ namespace TeldeRen.Manage
             }
             if (JoinIn > 0)
             {
-                List.Add("[First]>'" + DateTime.Now.AddDays((double)(-JoinIn)) + "'");
+                List.Add("[First]>'" + DateTime.Now.AddDays(-JoinIn) + "'");
             }
             if (SignIn > 0)
             {
-                List.Add("[Last]>'" + DateTime.Now.AddDays((double)(-SignIn)) + "'");
+                List.Add("[Last]>'" + DateTime.Now.AddDays(-SignIn) + "'");
             }
             if (!Base.IsNull(Order))
             {

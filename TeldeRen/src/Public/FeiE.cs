@@ -61,7 +61,6 @@ namespace TeldeRen.Public
         {
             int userid = Current.Querys.GetInt("UserId");
             string totalrecord = string.Empty; 
-            string http = Current.Http + Current.Domain + Current.Virtual;
             CTable Users = TeldeRen.Manage.User.Users("", 1, 0, 0, 0, "Last Desc", 1, 10000, out totalrecord);
             for (int i = 0; i < Users.Count; i++)
             {
@@ -76,7 +75,6 @@ namespace TeldeRen.Public
         public static void Messages()
         {
             int userid = Current.Querys.GetInt("UserId");
-            string http = Current.Http + Current.Domain + Current.Virtual;
             CTable Messages = ShortSql.List("DU_MESSAGE", "*", true,
                 "State=0", "RecvId=" + userid, "First Desc", "MessageId Desc");
             for (int i = 0; i < Messages.Count; i++)
@@ -397,8 +395,6 @@ namespace TeldeRen.Public
             bool isFolder = Current.Querys.GetInt("IsFolder") == 1 ? true : false;
 			if (storageid > 0)
 			{
-                CHash Storage = TeldeRen.Manage.Storage.Detail(storageid);
-                CHash Folder = TeldeRen.Public.Folder.Detail(folderid);
                 CTable Items = Resource.GetTreeItems(storageid, folderid, userid, 0, (isFolder ? 1 : 0));
 				for (int i = 0; i < Items.Count; i++)
 				{

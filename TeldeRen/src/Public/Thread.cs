@@ -1061,7 +1061,7 @@ namespace TeldeRen.Public
 						
 						if( System.IO.File.Exists(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower()) )
 						{	
-							CImage.ZoomImage(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower(), (double)560.0f, false, _StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\pre_" + _GuidFile + "jpg.pre");
+							CImage.ZoomImage(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower(), 560, false, _StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\pre_" + _GuidFile + "jpg.pre");
 							
 							if( wmMode )
 							{
@@ -1162,7 +1162,7 @@ namespace TeldeRen.Public
 						if( System.IO.File.Exists(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower()) )
 						{
 							
-							CImage.ZoomImage(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower(), (double)560.0f, false, _StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\pre_" + _GuidFile + "jpg.pre");
+							CImage.ZoomImage(_StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\" + _GuidFile + _FileInfo.GetString("Extension").ToLower(), 560, false, _StorageInfo.GetString("Path") + _FileInfo.GetString("Extension") + "\\pre_" + _GuidFile + "jpg.pre");
 							
 							if( wmMode )
 							{

@@ -131,7 +131,7 @@ namespace TeldeRen.Public
 
             CTable cList = ShortSql.List("DR_FILE_TAG", "TagName", true, "FileId=" + Id);
             for (int i = 0; i < cList.Count; i++)
-                sReturn += (String.IsNullOrEmpty(sReturn) ? ((CHash)cList[i])["TagName"] : "," + ((CHash)cList[i])["TagName"]);
+                sReturn += (String.IsNullOrEmpty(sReturn) ? cList[i]["TagName"] : "," + cList[i]["TagName"]);
             return sReturn;
         }
         #endregion
